@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using PRIDALIN.DQ2.Utils;
 using UnityEngine;
-using UnityEngine.Serialization;
-using UnityEngine.UI;
 
 namespace PRIDALIN.DQ2
 {
