@@ -385,14 +385,14 @@ namespace PRIDALIN.DQ2
         void UpgradeSkillRequestCallback(string jsonData)
         {
             UpgradeSkillClassResponse response = JsonUtility.FromJson<UpgradeSkillClassResponse>(jsonData);
+            _upgradingSkill = false;
             if (response.success)
             {
-                _upgradingSkill = false;
                 // Mirrors the cost the server charged, using the same costPerLevel that
                 // TryUpgradeSkill checked.
-                _currentClassInst.skillPoints -= selectedSlot.skillDef.costPerLevel;
+                _currentClassInst.skillPoints -= currentUpGradingSkillInst.skillDef.costPerLevel;
 
-                var skillInst = selectedSlot.SkillInst;
+                var skillInst = currentUpGradingSkillInst;
                 skillInst.level++;
                 // Attribute modifiers depend on the level, so they are rebuilt after the
                 // increment.

@@ -97,6 +97,7 @@ namespace PRIDALIN.DQ2
                 cmp._selected = cmp.transform.Find("Selected").GetComponent<UISprite>();
                 cmp._new = cmp.transform.Find("New").GetComponent<UISprite>();
                 cmp._upgradeEffect = cmp.transform.Find("UpgradeEffect").GetComponent<TinyUIAnim>();
+                cmp._upgradeEffect.onAnimationFinished = () => cmp._upgradeEffect.gameObject.SetActive(false);
             }
             return cmp;
         }
