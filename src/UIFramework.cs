@@ -466,21 +466,22 @@ namespace PRIDALIN.DQ2
 
     /// <summary>
     /// Despawned components wait, inactive, under one pool object until a Spawn of the same name
-    /// takes them again.
+    /// takes them again, first in first out: a rebuilt page gets its slots back in their order,
+    /// so a kept selection (InnerScreenChar.SetPages) keeps its index.
     /// </summary>
     public static class ObjectPooling
     {
-        private static readonly Dictionary<string, Stack<GameObject>> _pool = new Dictionary<string, Stack<GameObject>>();
+        private static readonly Dictionary<string, Queue<GameObject>> _pool = new Dictionary<string, Queue<GameObject>>();
         private static GameObject _poolRoot;
 
         public static GameObject Spawn(GameObject prefab, string cmpName, Transform parent)
         {
-            Stack<GameObject> stack;
+            Queue<GameObject> stack;
             if (_pool.TryGetValue(cmpName, out stack))
             {
                 while (stack.Count > 0)
                 {
-                    GameObject pooled = stack.Pop();
+                    GameObject pooled = stack.Dequeue();
                     if (pooled)
                     {
                         pooled.name = cmpName;
@@ -502,14 +503,14 @@ namespace PRIDALIN.DQ2
                 _poolRoot = new GameObject("Pool");
                 _poolRoot.SetActive(false);
             }
-            Stack<GameObject> stack;
+            Queue<GameObject> stack;
             if (!_pool.TryGetValue(cmpName, out stack))
             {
-                stack = new Stack<GameObject>();
+                stack = new Queue<GameObject>();
                 _pool.Add(cmpName, stack);
             }
             cmp.transform.SetParent(_poolRoot.transform, false);
-            stack.Push(cmp.gameObject);
+            stack.Enqueue(cmp.gameObject);
         }
     }
 
