@@ -1189,6 +1189,7 @@ namespace PRIDALIN.DQ2
                     this.UpdatePanelsForInventoryItem(chest);
                     ServerManager.SendRequest(request, delegate (string jsonData) {
                         chest.hasPendingRequest = false;
+                        this.RefreshChestPanel();
                         // The rarity is read before deletion because the chest instance is removed
                         // inside the delete callback.
                         Rarity rarity = chest.GetRarity();
