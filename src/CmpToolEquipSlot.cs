@@ -287,6 +287,7 @@ namespace PRIDALIN.DQ2
             // Selecting a mod clears other inventory selections on the character screen so only
             // one thing is selected at a time.
             InnerScreenChar.instance.ResetInventorySelections();
+            InnerScreenChar.instance.ShowToolModPanel(modSlots[index].toolModDef);
         }
 
         public void Refresh(CharacterClassInst character)

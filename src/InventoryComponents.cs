@@ -44,6 +44,7 @@ namespace PRIDALIN.DQ2
             _button = button;
             _highlight = highlight;
             _lockIcon = lockIcon;
+            _equipEffect.onAnimationFinished = () => _equipEffect.gameObject.SetActive(false);
             _button.clickCallback = () =>
             {
                 if (_clickCallback != null)

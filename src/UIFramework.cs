@@ -466,21 +466,21 @@ namespace PRIDALIN.DQ2
 
     /// <summary>
     /// Despawned components wait, inactive, under one pool object until a Spawn of the same name
-    /// takes them again.
+    /// takes them again, first despawned first taken, so a rebuilt list gets its objects back in order.
     /// </summary>
     public static class ObjectPooling
     {
-        private static readonly Dictionary<string, Stack<GameObject>> _pool = new Dictionary<string, Stack<GameObject>>();
+        private static readonly Dictionary<string, Queue<GameObject>> _pool = new Dictionary<string, Queue<GameObject>>();
         private static GameObject _poolRoot;
 
         public static GameObject Spawn(GameObject prefab, string cmpName, Transform parent)
         {
-            Stack<GameObject> stack;
-            if (_pool.TryGetValue(cmpName, out stack))
+            Queue<GameObject> queue;
+            if (_pool.TryGetValue(cmpName, out queue))
             {
-                while (stack.Count > 0)
+                while (queue.Count > 0)
                 {
-                    GameObject pooled = stack.Pop();
+                    GameObject pooled = queue.Dequeue();
                     if (pooled)
                     {
                         pooled.name = cmpName;
@@ -502,14 +502,14 @@ namespace PRIDALIN.DQ2
                 _poolRoot = new GameObject("Pool");
                 _poolRoot.SetActive(false);
             }
-            Stack<GameObject> stack;
-            if (!_pool.TryGetValue(cmpName, out stack))
+            Queue<GameObject> queue;
+            if (!_pool.TryGetValue(cmpName, out queue))
             {
-                stack = new Stack<GameObject>();
-                _pool.Add(cmpName, stack);
+                queue = new Queue<GameObject>();
+                _pool.Add(cmpName, queue);
             }
             cmp.transform.SetParent(_poolRoot.transform, false);
-            stack.Push(cmp.gameObject);
+            queue.Enqueue(cmp.gameObject);
         }
     }
 
