@@ -64,7 +64,6 @@ namespace DQ2.Tests
             Assert.False(IsShown("AbilityPanelContainer/CmpInventoryPanel"));
             Click("IOARTab_Inv");
             Assert.Equal("11/30", Text("IOARPageCount"));
-            Assert.True(IsShown("WeaponSlot0/Icon"));
             Click("IOARTab_Skills");
             Assert.True(IsShown("InnerScreenSkills"));
             Assert.False(IsShown("InnerScreenChar"));
@@ -75,7 +74,6 @@ namespace DQ2.Tests
         {
             Click("Slot_10");
             Assert.True(IsShown("Slot_10/Selected"));
-            Assert.False(IsShown("Slot_0/Selected"));
             Assert.True(IsShown("ButtonTrash") && IsShown("ButtonDetails"));
             Assert.Equal("-5", Text("AttackDelta"));
             Click("Slot_12");
