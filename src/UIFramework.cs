@@ -466,8 +466,7 @@ namespace PRIDALIN.DQ2
 
     /// <summary>
     /// Despawned components wait, inactive, under one pool object until a Spawn of the same name
-    /// takes them again, first in first out: a rebuilt page gets its slots back in their order,
-    /// so a kept selection (InnerScreenChar.SetPages) keeps its index.
+    /// takes them again, first despawned first taken, so a rebuilt list gets its objects back in order.
     /// </summary>
     public static class ObjectPooling
     {
@@ -476,12 +475,12 @@ namespace PRIDALIN.DQ2
 
         public static GameObject Spawn(GameObject prefab, string cmpName, Transform parent)
         {
-            Queue<GameObject> stack;
-            if (_pool.TryGetValue(cmpName, out stack))
+            Queue<GameObject> queue;
+            if (_pool.TryGetValue(cmpName, out queue))
             {
-                while (stack.Count > 0)
+                while (queue.Count > 0)
                 {
-                    GameObject pooled = stack.Dequeue();
+                    GameObject pooled = queue.Dequeue();
                     if (pooled)
                     {
                         pooled.name = cmpName;
@@ -503,14 +502,14 @@ namespace PRIDALIN.DQ2
                 _poolRoot = new GameObject("Pool");
                 _poolRoot.SetActive(false);
             }
-            Queue<GameObject> stack;
-            if (!_pool.TryGetValue(cmpName, out stack))
+            Queue<GameObject> queue;
+            if (!_pool.TryGetValue(cmpName, out queue))
             {
-                stack = new Queue<GameObject>();
-                _pool.Add(cmpName, stack);
+                queue = new Queue<GameObject>();
+                _pool.Add(cmpName, queue);
             }
             cmp.transform.SetParent(_poolRoot.transform, false);
-            stack.Enqueue(cmp.gameObject);
+            queue.Enqueue(cmp.gameObject);
         }
     }
 
