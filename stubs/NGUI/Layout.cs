@@ -39,7 +39,25 @@ public class UIGrid : MonoBehaviour
 
 public class UIScrollView : MonoBehaviour { }
 
-public class UIDragScrollView : MonoBehaviour { }
+/// <summary>Drags the content it sits on with the finger (NGUI's OnDrag); on OnDragEnd the content's UICenterOnChild
+/// recentres.</summary>
+public class UIDragScrollView : MonoBehaviour
+{
+    Vector2 dragged;
+
+    void OnDrag(Vector2 delta)
+    {
+        if (GetComponent<UICenterOnChild>() == null) return;
+        dragged += delta;
+        transform.localPosition += new Vector3(delta.x, delta.y);
+    }
+
+    void OnDragEnd()
+    {
+        GetComponent<UICenterOnChild>()?.Recenter(dragged);
+        dragged = Vector2.zero;
+    }
+}
 
 public class UICenterOnChild : MonoBehaviour
 {
@@ -59,6 +77,26 @@ public class UICenterOnChild : MonoBehaviour
         transform.position += centre - target.position;
         centeredObject = target.gameObject;
         onCenter?.Invoke(centeredObject);
+    }
+
+    /// <summary>After a horizontal drag: the next active child in the drag's direction when it went past
+    /// nextPageThreshold, else the active child nearest the centre.</summary>
+    public void Recenter(Vector2 dragged)
+    {
+        var children = new System.Collections.Generic.List<Transform>();
+        foreach (Transform child in transform) if (child.gameObject.activeSelf) children.Add(child);
+        if (children.Count == 0) return;
+        int index = centeredObject ? children.IndexOf(centeredObject.transform) : -1;
+        if (index >= 0 && Mathf.Abs(dragged.x) > nextPageThreshold)
+            index = Mathf.Clamp(index + (dragged.x < 0 ? 1 : -1), 0, children.Count - 1);
+        else
+        {
+            Vector3 centre = transform.parent != null ? transform.parent.position : Vector3.zero;
+            index = 0;
+            for (int i = 1; i < children.Count; i++)
+                if (Mathf.Abs(children[i].position.x - centre.x) < Mathf.Abs(children[index].position.x - centre.x)) index = i;
+        }
+        CenterOn(children[index]);
     }
 }
 

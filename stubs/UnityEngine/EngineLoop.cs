@@ -87,19 +87,21 @@ internal static class Messages
 {
     static readonly Dictionary<(Type, string), MethodInfo> cache = new();
 
-    internal static MethodInfo Find(Type type, string name)
+    /// <summary>The method of that name taking no parameter, or the one parameter of type arg.</summary>
+    internal static MethodInfo Find(Type type, string name, Type arg = null)
     {
-        if (cache.TryGetValue((type, name), out var m)) return m;
+        string key = arg == null ? name : name + "(" + arg.FullName;
+        if (cache.TryGetValue((type, key), out var m)) return m;
         for (var t = type; m == null && t != null && t != typeof(object); t = t.BaseType)
-            m = t.GetMethod(name, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-        return cache[(type, name)] = m;
+            m = t.GetMethod(name, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, arg == null ? Type.EmptyTypes : new[] { arg }, null);
+        return cache[(type, key)] = m;
     }
 
-    internal static bool Send(object target, string name)
+    internal static bool Send(object target, string name, object value = null)
     {
-        var m = Find(target.GetType(), name);
+        var m = Find(target.GetType(), name, value?.GetType());
         if (m == null) return false;
-        try { m.Invoke(target, null); }
+        try { m.Invoke(target, value == null ? null : new[] { value }); }
         catch (TargetInvocationException e) { LogException(e.InnerException ?? e); }
         catch (Exception e) { LogException(e); }
         return true;

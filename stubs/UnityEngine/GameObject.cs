@@ -81,10 +81,10 @@ public sealed class GameObject : Object
         return c;
     }
 
-    /// <summary>Calls the named parameterless method on every component of this object that has one.</summary>
-    public void SendMessage(string methodName)
+    /// <summary>Calls the named method, parameterless or taking the value, on every component of this object that has one.</summary>
+    public void SendMessage(string methodName, object value = null)
     {
-        foreach (var c in components.ToArray()) if (!c.destroyed) Messages.Send(c, methodName);
+        foreach (var c in components.ToArray()) if (!c.destroyed) Messages.Send(c, methodName, value);
     }
 
     static void Wake(Component c)

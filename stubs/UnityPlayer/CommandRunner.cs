@@ -1,4 +1,4 @@
-// Stand-in for the Unity player: the typed commands (click, tap, key, wait, show, quit) that stand in for a player's
+// Stand-in for the Unity player: the typed commands (click, drag, tap, key, wait, show, quit) that stand in for a player's
 // touches and eyes. The host reads them from standard input; the tests call the same class.
 using System;
 using System.Collections.Generic;
@@ -35,6 +35,9 @@ namespace UnityPlayer
                     if (args.Length == 3 && (!int.TryParse(args[2], out n) || n < 1)) break;
                     Click(args[1], n);
                     return true;
+                case "drag" when args.Length == 4 && float.TryParse(args[2], NumberStyles.Float, inv, out float dx) && float.TryParse(args[3], NumberStyles.Float, inv, out float dy):
+                    Drag(args[1], dx, dy);
+                    return true;
                 case "tap" when args.Length == 3 && float.TryParse(args[1], NumberStyles.Float, inv, out float x) && float.TryParse(args[2], NumberStyles.Float, inv, out float y):
                     Tap(x, y);
                     return true;
@@ -47,13 +50,13 @@ namespace UnityPlayer
                 case "show" when args.Length <= 2:
                     output.Write(Show(args.Length == 2 ? args[1] : null));
                     return true;
-                case "click" or "tap" or "key" or "wait" or "show":
+                case "click" or "drag" or "tap" or "key" or "wait" or "show":
                     break;
                 default:
-                    output.WriteLine($"error: unknown command '{args[0]}' (click, tap, key, wait, show, quit)");
+                    output.WriteLine($"error: unknown command '{args[0]}' (click, drag, tap, key, wait, show, quit)");
                     return true;
             }
-            output.WriteLine($"error: usage: click <name or path tail> [n] | tap <x> <y> | key <KeyCode> | wait <seconds> | show [name or path tail]");
+            output.WriteLine($"error: usage: click <name or path tail> [n] | drag <name or path tail> <dx> <dy> | tap <x> <y> | key <KeyCode> | wait <seconds> | show [name or path tail]");
             return true;
         }
 
@@ -122,6 +125,30 @@ namespace UnityPlayer
             EngineLoop.PressMouse(cam ? cam.WorldToScreenPoint(world) : world + new Vector3(Screen.width / 2f, Screen.height / 2f));
             Frame();
             if (go) go.SendMessage("OnClick");
+            Frame();
+        }
+
+        /// <summary>A swipe from that active object: a frame with the mouse down at it, NGUI's OnDrag messages carrying the
+        /// move over five frames, then OnDragEnd and one more frame.</summary>
+        public void Drag(string nameOrPathTail, float dx, float dy)
+        {
+            const int steps = 5;
+            var go = Find(nameOrPathTail);
+            if (go == null)
+            {
+                output.WriteLine($"error: no active object '{nameOrPathTail}'");
+                return;
+            }
+            var cam = Camera.main;
+            Vector3 world = go.transform.position;
+            EngineLoop.PressMouse(cam ? cam.WorldToScreenPoint(world) : world + new Vector3(Screen.width / 2f, Screen.height / 2f));
+            Frame();
+            for (int i = 0; i < steps; i++)
+            {
+                if (go) go.SendMessage("OnDrag", new Vector2(dx / steps, dy / steps));
+                Frame();
+            }
+            if (go) go.SendMessage("OnDragEnd");
             Frame();
         }
 

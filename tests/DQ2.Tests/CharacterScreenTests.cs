@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PRIDALIN.DQ2;
 using UnityEngine;
 using Xunit;
@@ -225,14 +226,12 @@ namespace DQ2.Tests
         [Fact]
         public void C9_ARefusedDeleteKeepsTheItem()
         {
-            List<string> log = new List<string>();
-            server.Log = log.Add;
             server.Record.items.RemoveAll(i => i.id == 206);
             Click("IOARTab_Items");
             Click("Slot_8");
             Click("ButtonTrash");
             Click("YesButton");
-            WaitUntil(() => log.Contains("ItemService.DeleteItem -> refused"), "the refusal");
+            WaitUntil(() => requests.Contains("ItemService.DeleteItem -> refused"), "the refusal");
             Wait(1f);
             Assert.Contains(PlayerManager.data.items, i => i.id == 206);
             Assert.Equal("9/15", Text("IOARPageCount"));
@@ -257,16 +256,14 @@ namespace DQ2.Tests
         [Fact]
         public void C11_GearRowsAreBoughtWithGoldMissingGoldAndGems()
         {
-            List<string> log = new List<string>();
-            server.Log = log.Add;
-            // The second page, as a swipe centres it.
-            InnerScreenChar.instance.CenterToPage(1);
-            Wait(0.1f);
+            // A swipe past the page threshold centres the second page.
+            runner.Drag("IOARPagesGrid", -100f, 0f);
+            Assert.Equal("page_dot_on", Sprite("PageDot_1"));
             Assert.Equal("200", Text("Row_3/LockedContainer/BuyButton/Price"));
             Assert.False(IsShown("Row_4/LockedContainer/BuyButton"));
             server.Record.gold = 100;
             Click("Row_3/LockedContainer/BuyButton");
-            WaitUntil(() => log.Contains("PlayerService.PurchaseGearInventoryRow -> refused"), "the refusal");
+            WaitUntil(() => requests.Contains("PlayerService.PurchaseGearInventoryRow -> refused"), "the refusal");
             Wait(0.5f);
             Assert.Equal(3, PlayerManager.GearInventoryRowCount);
             Assert.False(IsShown("Row_3/Grid"));

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
 using PRIDALIN.DQ2;
@@ -13,13 +12,12 @@ namespace DQ2.Tests
     /// </summary>
     public class ChestTests : GameTest
     {
-        private readonly ConcurrentQueue<string> _requests = new ConcurrentQueue<string>();
         private readonly ManualResetEventSlim _replies = new ManualResetEventSlim(true);
 
         public ChestTests()
         {
             // The server logs each request just before it replies: holding that keeps it pending.
-            server.Log = line => { _requests.Enqueue(line); _replies.Wait(); };
+            server.Log = line => { requests.Enqueue(line); _replies.Wait(); };
         }
 
         private static long Now { get { return ServerManager.GetServerUnixTime(); } }
@@ -40,7 +38,7 @@ namespace DQ2.Tests
 
         private string Requests()
         {
-            return string.Join(";", _requests.ToArray());
+            return string.Join(";", requests.ToArray());
         }
 
         /// <summary>
@@ -217,7 +215,7 @@ namespace DQ2.Tests
             Reply(3);
             Wait(0.7f);
             Thread.Sleep(200);
-            Assert.Equal(2, _requests.Count);
+            Assert.Equal(2, requests.Count);
             Assert.Null(Chest(3));
             Assert.Equal(ChestState.Unlocking, Chest(1).CurrentState);
         }

@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.Linq;
 using PRIDALIN.DQ2;
 using UnityEngine;
@@ -12,11 +11,8 @@ namespace DQ2.Tests
     /// </summary>
     public class ClassesTests : GameTest
     {
-        private readonly ConcurrentQueue<string> _requests = new ConcurrentQueue<string>();
-
         public ClassesTests()
         {
-            server.Log = line => _requests.Enqueue(line);
             Click("ClassButton");
         }
 
@@ -26,7 +22,7 @@ namespace DQ2.Tests
         private void WaitForReply(string line)
         {
             WaitUntil(() => !PlayerManager.processingRequest, line);
-            Assert.Equal(new[] { line }, _requests.ToArray());
+            Assert.Equal(new[] { line }, requests.ToArray());
         }
 
         private string Selected()
@@ -147,7 +143,7 @@ namespace DQ2.Tests
             Click("ClassInfo_Switch");
             Click("NoButton");
             Wait(0.2f);
-            Assert.Empty(_requests);
+            Assert.Empty(requests);
             Assert.Equal(CharacterClass.Adventurer, PlayerManager.CurrentCharacterClass);
 
             PlayerManager.emberPrint.startingNodeId = 999;
@@ -165,7 +161,7 @@ namespace DQ2.Tests
             DoubleClick("ClassSlot_2");
             DoubleClick("ClassSlot_0");
             Wait(0.2f);
-            Assert.Empty(_requests);
+            Assert.Empty(requests);
 
             server.Record.currentClass = CharacterClass.Warrior;
             Click("ClassSlot_1");

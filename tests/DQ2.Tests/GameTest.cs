@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -22,6 +23,10 @@ namespace DQ2.Tests
         protected readonly Server server;
         protected readonly StringWriter output = new StringWriter();
         protected readonly CommandRunner runner;
+        /// <summary>
+        /// What the server answered, a line each ("function -> success/refused").
+        /// </summary>
+        protected readonly ConcurrentQueue<string> requests = new ConcurrentQueue<string>();
         private readonly string _saveFolder;
 
         protected GameTest()
@@ -30,6 +35,7 @@ namespace DQ2.Tests
             _saveFolder = Path.Combine(Path.GetTempPath(), "DQ2Tests", Guid.NewGuid().ToString("N"));
             EngineLoop.PersistentDataPath = _saveFolder;
             server = new Server();
+            server.Log = requests.Enqueue;
             string url = "http://127.0.0.1:" + FreePort() + "/";
             server.Start(url);
             ServerManager.serverUrl = url;

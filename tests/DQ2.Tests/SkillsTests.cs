@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using PRIDALIN.DQ2;
@@ -14,19 +13,12 @@ namespace DQ2.Tests
     /// </summary>
     public class SkillsTests : GameTest
     {
-        private readonly ConcurrentQueue<string> _requests = new ConcurrentQueue<string>();
-
-        public SkillsTests()
-        {
-            server.Log = line => _requests.Enqueue(line);
-        }
-
         private void Buy(string skill)
         {
-            int sent = _requests.Count;
+            int sent = requests.Count;
             Click(skill);
             Click("SkillInfo_Buy");
-            WaitUntil(() => _requests.Count > sent && ScreenGame.instance.skillsScreen.currentUpGradingSkillInst == null, "the upgrade reply");
+            WaitUntil(() => requests.Count > sent && ScreenGame.instance.skillsScreen.currentUpGradingSkillInst == null, "the upgrade reply");
         }
 
         [Fact]
@@ -114,7 +106,7 @@ namespace DQ2.Tests
                 Click("SkillInfo_Buy");
                 Click("Skill_104");
             }
-            WaitUntil(() => _requests.Count == 2 && ScreenGame.instance.skillsScreen.currentUpGradingSkillInst == null, "the upgrade reply");
+            WaitUntil(() => requests.Count == 2 && ScreenGame.instance.skillsScreen.currentUpGradingSkillInst == null, "the upgrade reply");
             Assert.Equal("2/3", Text("Skill_103/Level"));
             Assert.Equal("0/1", Text("Skill_104/Level"));
             Assert.Equal("1", Text("SkillPoints"));
@@ -123,7 +115,7 @@ namespace DQ2.Tests
             Click("SkillInfo_Buy");
             Wait(0.2f);
             Assert.Null(ScreenGame.instance.skillsScreen.currentUpGradingSkillInst);
-            Assert.Equal(2, _requests.Count);
+            Assert.Equal(2, requests.Count);
             Assert.Equal("0/1", Text("Skill_104/Level"));
         }
 
@@ -182,7 +174,7 @@ namespace DQ2.Tests
             Click("YesButton");
             WaitUntil(() => PlayerManager.CurrentClassInst.skillPoints == 6, "the reset reply");
 
-            Assert.Equal(new[] { "PlayerService.PurchaseMissingGold -> success", "CharacterClassService.ResetSkillPoints -> success" }, _requests.ToArray());
+            Assert.Equal(new[] { "PlayerService.PurchaseMissingGold -> success", "CharacterClassService.ResetSkillPoints -> success" }, requests.ToArray());
             Assert.Equal(0, PlayerManager.Gold);
             Assert.Equal(29, PlayerManager.Gems);
             Assert.Equal(0, server.Record.gold);
@@ -197,7 +189,7 @@ namespace DQ2.Tests
             Click("IOARTab_Skills");
             WaitUntil(() => !PlayerManager.CurrentClassInst.invalidSkillsFlag, "the forced reset");
 
-            Assert.Equal(new[] { "CharacterClassService.ResetSkillPoints -> success" }, _requests.ToArray());
+            Assert.Equal(new[] { "CharacterClassService.ResetSkillPoints -> success" }, requests.ToArray());
             Assert.Equal("1", Text("SkillPoints"));
             Assert.True(IsShown("Skill_202/Lock"));
             Assert.Equal(500, PlayerManager.Gold);
@@ -212,7 +204,7 @@ namespace DQ2.Tests
             CharacterClassInst record = server.Record.GetClass(CharacterClass.Adventurer);
             record.skillPoints = 0;
             Buy("Skill_101");
-            Assert.Equal("CharacterClassService.UpgradeSkill -> refused", _requests.Last());
+            Assert.Equal("CharacterClassService.UpgradeSkill -> refused", requests.Last());
             Assert.Equal("3", Text("SkillPoints"));
             Assert.Equal("2/5", Text("ProgressVal"));
 
@@ -231,9 +223,9 @@ namespace DQ2.Tests
                     Click("ResetSkillPoints");
                     Click("YesButton");
                 }
-                return _requests.Count == 4;
+                return requests.Count == 4;
             }, "a second reset after the refusal");
-            Assert.Equal("CharacterClassService.ResetSkillPoints -> refused", _requests.Last());
+            Assert.Equal("CharacterClassService.ResetSkillPoints -> refused", requests.Last());
             Assert.Equal("2", Text("SkillPoints"));
             Assert.Equal(500, PlayerManager.Gold);
             Assert.Equal("3/5", Text("Skill_101/Level"));
