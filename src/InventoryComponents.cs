@@ -22,7 +22,6 @@ namespace PRIDALIN.DQ2
         public EquipSlotType slotType;
         public int slotIndex;
         public EquipSlotState slotState;
-        public bool highlighted;
 
         private TinyUIAnim _equipEffect;
         private TinyButton _button;
@@ -80,7 +79,6 @@ namespace PRIDALIN.DQ2
 
         public void SetHighlighted(bool highlighted)
         {
-            this.highlighted = highlighted;
             if (_highlight != null)
             {
                 _highlight.gameObject.SetActive(highlighted);

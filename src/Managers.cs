@@ -11,14 +11,11 @@ namespace PRIDALIN.DQ2
     {
         private static Dictionary<string, string> _texts = new Dictionary<string, string>();
 
-        public static LocalizedLanguage CurrentLanguage { get; private set; }
-
         /// <summary>
         /// Loads the language's texts, then the live screens re-apply theirs.
         /// </summary>
         public static void SetLanguage(LocalizedLanguage language)
         {
-            CurrentLanguage = language;
             _texts = JsonUtility.FromJson<Dictionary<string, string>>(Resources.Load<TextAsset>("Strings/" + language).text);
             UI.LocalizationChanged(language);
         }

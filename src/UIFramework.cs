@@ -66,11 +66,6 @@ namespace PRIDALIN.DQ2
         private string _disabledSprite;
         private string _enabledSprite;
 
-        public bool IsEnabled
-        {
-            get { return _enabled; }
-        }
-
         public void Subscribe(Action callback, SoundFXType sound)
         {
             _subscribers.Add(callback);
@@ -204,14 +199,12 @@ namespace PRIDALIN.DQ2
         public const float ONE_SHOT_TIME = 0.5f;
 
         public Action onAnimationFinished;
-        public UIAnimationType currentAnimation = UIAnimationType.NONE;
 
         private float _timeLeft;
 
         public void PlayAnimation(UIAnimationType anim)
         {
             gameObject.SetActive(true);
-            currentAnimation = anim;
             UISprite sprite = GetComponent<UISprite>();
             if (sprite != null)
             {
@@ -223,7 +216,6 @@ namespace PRIDALIN.DQ2
 
         public void Stop()
         {
-            currentAnimation = UIAnimationType.NONE;
             _timeLeft = 0f;
         }
 
@@ -231,7 +223,6 @@ namespace PRIDALIN.DQ2
         {
             if (Game.DecrementTimer(ref _timeLeft, Time.deltaTime))
             {
-                currentAnimation = UIAnimationType.NONE;
                 onAnimationFinished.SafeInvoke();
             }
         }
