@@ -118,6 +118,7 @@ namespace PRIDALIN.DQ2
         protected override long EquipId { get { return id; } }
         public override string GetIconSpriteName() { return GearDef.icon; }
         public override int GetBaseLevel(CharacterClassInst classInst) { return level; }
+        public override bool HasEquipMode() { return IsAccessory; }
 
         public override EquipSlotType GetEquipSlotType()
         {
@@ -144,6 +145,7 @@ namespace PRIDALIN.DQ2
         public override string GetIconSpriteName() { return Def.icon; }
         public override EquipSlotType GetEquipSlotType() { return EquipSlotType.Item; }
         public override bool CanEquip(CharacterClassInst classInst) { return Def.type != ItemType.Quest; }
+        public override bool HasEquipMode() { return true; }
     }
 
     [Serializable]

@@ -217,8 +217,8 @@ namespace PRIDALIN.DQ2
         }
 
         /// <summary>
-        /// Asks the server to switch the current class; on success the class is switched and
-        /// OnClassSwitch raised.
+        /// Asks the server to switch the current class; on success the class is switched, the
+        /// emberprint dropped and OnClassSwitch raised.
         /// </summary>
         public static void TrySwitchCharacter(CharacterClass characterClass)
         {
@@ -235,6 +235,8 @@ namespace PRIDALIN.DQ2
                 if (response.success)
                 {
                     data.currentClass = characterClass;
+                    // The switch loses the emberprint, as the switch warning says.
+                    emberPrint = data.emberPrint = null;
                     Game.player.RefreshAttributes();
                     if (InnerScreenChar.instance != null)
                     {
@@ -274,7 +276,7 @@ namespace PRIDALIN.DQ2
 
         /// <summary>
         /// Adds what a chest gave and takes the server's balances; the new gear and items are
-        /// marked new.
+        /// marked new. An item joins the player's item of its def when there is one.
         /// </summary>
         public static void AddRewards(RewardData rewards)
         {
@@ -286,8 +288,14 @@ namespace PRIDALIN.DQ2
             }
             for (int i = 0; i < rewards.items.Count; i++)
             {
-                rewards.items[i].isNew = true;
-                data.items.Add(rewards.items[i]);
+                ItemInst reward = rewards.items[i];
+                ItemInst owned = data.items.Find(item => item.defId == reward.defId);
+                if (owned == null)
+                {
+                    data.items.Add(owned = new ItemInst { id = reward.id, defId = reward.defId, count = 0 });
+                }
+                owned.count += reward.count;
+                owned.isNew = true;
             }
         }
     }

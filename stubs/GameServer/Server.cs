@@ -160,9 +160,16 @@ public class Server
         foreach (int defId in def.rewardGearDefIds)
             rewards.gear.Add(new GearInstance { id = ++gearId, defId = defId, rarity = def.rarity, level = 1, isNew = true });
         foreach (int defId in def.rewardItemDefIds)
-            rewards.items.Add(new ItemInst { id = ++itemId, defId = defId, count = 1, isNew = true });
+        {
+            // One stack per kind: a reward adds to the owned item of its def, else it is a new item.
+            ItemInst owned = Record.items.Find(i => i.defId == defId);
+            if (owned == null)
+                Record.items.Add(owned = new ItemInst { id = ++itemId, defId = defId, count = 0 });
+            owned.count++;
+            owned.isNew = true;
+            rewards.items.Add(new ItemInst { id = owned.id, defId = defId, count = 1, isNew = true });
+        }
         Record.gear.AddRange(rewards.gear);
-        Record.items.AddRange(rewards.items);
         rewards.goldBalance = Record.gold;
         rewards.gemBalance = Record.gems;
         return new OpenChestResponse { success = true, rewardData = rewards };
@@ -267,6 +274,7 @@ public class Server
             || (def.requiredKeyItemDefId >= 0 && !Record.keyItems.keyItemDic.ContainsKey(def.requiredKeyItemDefId)))
             return new SwitchCharacterClassResponse();
         Record.currentClass = cls.classDefId;
+        Record.emberPrint = null;
         return new SwitchCharacterClassResponse { success = true };
     }
 

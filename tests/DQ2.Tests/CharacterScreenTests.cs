@@ -397,6 +397,18 @@ namespace DQ2.Tests
             Assert.Equal(13, Equipped(EquipSlotType.Ability));
             Assert.Equal("icon_ability_dash", Sprite("AbilitySlot0/Icon"));
             Assert.Equal("Unequip", Text(ABIL + "equipButton/equipButtonLabel"));
+
+            // Items too: the Smoke Bomb fills the free item slot, then the Mana Potion enters equip
+            // mode over the two unlocked slots, never the locked ones.
+            Click("IOARTab_Items");
+            DoubleClick("Slot_8");
+            Wait(0.6f);
+            DoubleClick("Slot_5");
+            Assert.True(IsShown("ItemSlot0/Highlight") && IsShown("ItemSlot1/Highlight"));
+            Assert.False(IsShown("ItemSlot2/Icon"));
+            Click("ItemSlot1");
+            Assert.Equal(203, Equipped(EquipSlotType.Item, 1));
+            Assert.Equal("icon_item_mana_potion", Sprite("ItemSlot1/Icon"));
         }
 
         [Fact]

@@ -166,7 +166,9 @@ namespace DQ2.Tests
             Assert.Equal("300 gold\n10 gems\nRuby Ring\nMana Potion", Text("PopupConfirmation/Body"));
             Assert.Equal(40, PlayerManager.Gems);
             Assert.Equal(850, server.Record.gold);
-            Assert.Contains(PlayerManager.data.items, i => i.defId == 33 && i.isNew);
+            // The Mana Potion joins the owned stack of two, on the client and the server.
+            Assert.Single(PlayerManager.data.items, i => i.defId == 33 && i.count == 3 && i.isNew);
+            Assert.Single(server.Record.items, i => i.defId == 33 && i.count == 3);
         }
 
         [Fact]

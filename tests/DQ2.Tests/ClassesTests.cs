@@ -123,6 +123,15 @@ namespace DQ2.Tests
             Assert.Equal("hero_warrior_class_change", Sprite("DisplayPlayer/Body"));
             Wait(1.5f);
             Assert.Equal("hero_warrior_FrontIdle", Sprite("DisplayPlayer/Body"));
+
+            // The switch lost the emberprint: switching back does not ask.
+            Assert.Null(PlayerManager.data.emberPrint);
+            Assert.Null(server.Record.emberPrint);
+            Click("ClassSlot_0");
+            Click("ClassInfo_Switch");
+            Assert.False(IsShown("PopupConfirmation"));
+            WaitUntil(() => PlayerManager.CurrentCharacterClass == CharacterClass.Adventurer, "the switch back");
+            Assert.Equal(CharacterClass.Adventurer, server.Record.currentClass);
         }
 
         [Fact]

@@ -76,9 +76,9 @@ namespace DQ2.Tests
             Assert.False(IsShown("CmpTransition"));
             Click("CloseButton");
 
-            Npc(Character.Blacksmith).state = NPCStateType.InTown;
             Click("TownNode_Blacksmith/Image");
             Wait(0.45f);
+            Assert.Equal("Blacksmith", Text("SubScreenBlacksmith/Title"));
             Assert.Equal(1, Opened("SubScreenBlacksmith"));
             Click("CloseButton");
 
@@ -100,14 +100,14 @@ namespace DQ2.Tests
         [Fact]
         public void ALockedNodeShowsWhyItIsClosedAndDoesNothingElse()
         {
-            Npc(Character.Blacksmith).visited = false;
-            Click("TownNode_Blacksmith/Image");
-            Assert.False(Npc(Character.Blacksmith).visited);
-            Assert.Equal("The blacksmith is away.", Text("PopupConfirmation/Body"));
+            // The ferry's resident, the ferryman (5), is away.
+            Click("TownNode_GotoNode/Image", 3);
+            Assert.False(Npc((Character)5).visited);
+            Assert.Equal("The ferryman is away.", Text("PopupConfirmation/Body"));
             Click("OkButton");
             Wait(0.5f);
             Assert.False(IsShown("CmpTransition"));
-            Assert.False(IsShown("SubScreenBlacksmith"));
+            Assert.Equal("Emberhold", Text("ScreenTownView/Title"));
 
             Click("TownNode_GotoNode/Image", 2);
             Assert.Equal("You need the Cellar Key.", Text("PopupConfirmation/Body"));
