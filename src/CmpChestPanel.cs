@@ -477,8 +477,8 @@ namespace PRIDALIN.DQ2
 				{
 					// The flag and spinner are cleared before parsing and before checking success,
 					// so a failed reply still returns the panel to a usable state.
-					// ShowWaitingState(false) hides every state container, so on failure nothing
-					// but the static labels remains visible until the next SetContent.
+					// ShowWaitingState(false) hides every state container, so on failure the
+					// panel redraws whichever chest it shows by then.
 					ShowWaitingState(false);
 					chestToUnlock.hasPendingRequest = false;
 
@@ -500,6 +500,10 @@ namespace PRIDALIN.DQ2
 
 						MetricManager.Submit(MetricType.ChestStarted, "ChestId", chestToUnlock.defId);
 
+					}
+					else
+					{
+						Refresh();
 					}
 				});
 		}
@@ -551,6 +555,10 @@ namespace PRIDALIN.DQ2
 
 						MetricManager.Submit(MetricType.GemsChestFinish);
 					}
+					else
+					{
+						Refresh();
+					}
 				});
 		}
 
@@ -600,6 +608,10 @@ namespace PRIDALIN.DQ2
 							PlayerManager.DeleteChestInstance(chestToOpen.id);
 							Game.HandleRewards (response.rewardData, null, null, null, rarity);
 						});
+					}
+					else
+					{
+						Refresh();
 					}
 				});
 		}

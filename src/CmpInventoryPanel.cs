@@ -486,7 +486,7 @@ namespace PRIDALIN.DQ2 {
 		/// </summary>
 		public void UpdateEquipButton(bool isEquipped, bool inEquipMode, System.Action equipCallback, System.Action unequipCallback, System.Action cancelCallback) {
 			equipButtonLabel_TinyLabel  .Token   = isEquipped ? "ui_common_unequip" : "ui_common_equip";
-			equipButtonLabel_TinyLabel  .Stroke  = (isEquipped ? UILabelStrokeType.DarkGreyTransparent : UILabelStrokeType.RedLight);
+			equipButtonLabel_TinyLabel  .Stroke  = (isEquipped ? UILabelStrokeType.RedLight : UILabelStrokeType.DarkGreyTransparent);
 			equipButton_UISprite.spriteName = isEquipped ? "button_small_red" : "button_small_blue";
 
 			// This overrides the label, sprite and stroke that were set just above, so the cancel
@@ -652,6 +652,7 @@ namespace PRIDALIN.DQ2 {
 				SetCooldownLabel(toolModDef.cooldown, BattleTool.GetModifiedCooldownTime(Game.player, toolDef, toolModDef));
 
 				iconContainer_T      .gameObject.SetActive(true);
+				upgradeBg_T          .gameObject.SetActive(true);
 				icon_UISprite       .spriteName               = tool.GetIconSpriteName();
 				SetLevelLabel(tool, currentClass);
 

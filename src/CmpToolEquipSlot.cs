@@ -181,8 +181,9 @@ namespace PRIDALIN.DQ2
             base.SetContent(data, character);
 
             // Old mod slots are removed before new ones are spawned, so reusing the slot for
-            // another tool never leaves extra entries.
+            // another tool never leaves extra entries, nor a selection or click time of theirs.
             CleanupModSlots();
+            ClearSelectedMod();
 
             var toolInst = data as ToolInst;
             if (toolInst != null)

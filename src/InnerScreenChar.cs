@@ -1706,6 +1706,14 @@ namespace PRIDALIN.DQ2
             {
                 base.StartCoroutine(this.DeleteInventoryItem(this._selectedInventorySlot, completeCallback));
             }
+            else
+            {
+                // The selection was cleared while the request was pending: no poof, but the
+                // deletion still happens.
+                completeCallback.SafeInvoke();
+                this.RefreshUI(false);
+                this.CheckForNewNotifications();
+            }
         }
 
         private System.Collections.IEnumerator DeleteInventoryItem(CmpInventorySlot slot, Action completeCallback)

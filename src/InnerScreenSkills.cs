@@ -514,10 +514,15 @@ namespace PRIDALIN.DQ2
             var defaultSkillCount = _skillTreeDef.DefaultSkillPointCount(_currentClassInst);
             var actualCost = Mathf.Max(0, _currentClassInst.GetAllSkillPoints() - defaultSkillCount);
 
-            // The button is only disabled here. It is re-enabled after an upgrade succeeds.
+            // The button is disabled when nothing was spent and enabled otherwise; an upgrade
+            // that succeeds enables it too.
             if (actualCost == 0)
             {
                 ResetSkillPoints_TinyButton.EnableButton(false);
+            }
+            else
+            {
+                ResetSkillPoints_TinyButton.EnableButton(true);
             }
             
             Refresh();

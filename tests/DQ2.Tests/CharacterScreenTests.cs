@@ -162,10 +162,18 @@ namespace DQ2.Tests
             Click(TOOL + "equipButton");
             Assert.Equal(302, Equipped(EquipSlotType.Tool));
             Assert.Equal("icon_tool_fishing_rod", Sprite("ToolSlot0/toolSpriteIcon"));
+            List<ToolInst> tools = new List<ToolInst>(PlayerManager.data.tools);
             PlayerManager.data.tools.Clear();
             Click("IOARTab_Inv");
             Click("IOARTab_Tools");
             Assert.Equal("No tool equipped", Text(TOOL + "noToolLabel"));
+            Assert.False(IsShown(TOOL + "upgradeBg"));
+            // A tool again after the empty view: its upgrade background is back.
+            PlayerManager.data.tools.AddRange(tools);
+            Click("IOARTab_Inv");
+            Click("IOARTab_Tools");
+            Assert.True(IsShown(TOOL + "upgradeBg"));
+            Assert.False(IsShown(TOOL + "noToolLabel"));
         }
 
         [Fact]

@@ -158,11 +158,16 @@ namespace DQ2.Tests
             Assert.Equal("Rewards", Text("PopupConfirmation/Title"));
             Assert.Equal("50 gold\nIron Sword", Text("PopupConfirmation/Body"));
             Click("OkButton");
-            // A real click on an unlocked chest's slot opens it.
+            // A real click on an unlocked chest's slot opens it, also when an empty slot is
+            // selected before the reply comes.
+            _replies.Reset();
             Click("Slot_1");
+            Click("Slot_12");
+            _replies.Set();
             Reply(3);
             Wait(0.7f);
             Assert.Null(Chest(3));
+            Assert.DoesNotContain("icon_chest_gold", Show("IOARPagesGrid"));
             Assert.Equal("300 gold\n10 gems\nRuby Ring\nMana Potion", Text("PopupConfirmation/Body"));
             Assert.Equal(40, PlayerManager.Gems);
             Assert.Equal(850, server.Record.gold);
@@ -229,11 +234,16 @@ namespace DQ2.Tests
             server.Record.chests[0].openedAfterUnixTime = Now + 29;
             server.Record.gems = 0;
             Click("IOARTab_Items");
+            _replies.Reset();
             Click("UnlockButton");
+            // The panel shows the silver chest when the refusal comes, and shows it again after.
+            Click("Slot_1");
+            _replies.Set();
             Assert.DoesNotContain("ChestStarted", Reply(1));
             Assert.Equal(ChestState.Locked, Chest(1).CurrentState);
             Assert.False(IsShown("Spinner"));
             Assert.False(IsShown("UnlockingStateContainer"));
+            Assert.Equal("1m", Text("UnlockButtonLabel"));
             // Open now, which the client believes it can pay.
             Chest(2).openedAfterUnixTime = Now + 59;
             Click("Slot_0");

@@ -161,6 +161,13 @@ namespace DQ2.Tests
             Assert.Equal(new[] { 11, 12, 13 }, cls.abilities.Select(a => a.abilityDefId));
             Assert.True(cls.abilities.All(a => a.isNew));
             Assert.Equal(1, PlayerManager.playerAchievements.progress.Find(p => p.achievement == Achieve.Indecisive).progress);
+
+            // Reopened for a class with spent points, the reset is enabled again.
+            runner.Key(KeyCode.Escape);
+            PlayerManager.data.currentClass = server.Record.currentClass = CharacterClass.Warrior;
+            Click("IOARTab_Skills");
+            Assert.Equal("Warrior", Text("InnerScreenSkills/Main/TopBar/ClassesName"));
+            Assert.Equal("icon_reset_skill", Sprite("ResetSkillPoints"));
         }
 
         [Fact]
