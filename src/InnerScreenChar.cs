@@ -373,8 +373,7 @@ namespace PRIDALIN.DQ2
             // list, even an empty one.
             while (index < 7)
             {
-                EquipSlotType key = (EquipSlotType)index;
-                this._equipSlotsByType.Add(key, new List<BaseEquipSlot>());
+                this._equipSlotsByType.Add((EquipSlotType)index, new List<BaseEquipSlot>());
                 index++;
             }
             this.pageMiniSelections = new List<CmpMiniSelection>();
@@ -635,20 +634,20 @@ namespace PRIDALIN.DQ2
                     confirmCallBack = new Action(ScreenGame.ShowSkills)
                 });
             }
-            bool flag = false;
-            this.dirtyTabs.TryGetValue(this.selectedInvSlotType, out flag);
-            this.RefreshUI(flag);
+            bool isDirty = false;
+            this.dirtyTabs.TryGetValue(this.selectedInvSlotType, out isDirty);
+            this.RefreshUI(isDirty);
             this.initialized = true;
         }
 
         private void CreateAllEquipSlots()
         {
-            this.CreateEquipSlots(this.GIARGearGrid_UIGrid.transform, EquipSlotType.Weapon, "slot_weapon");
-            this.CreateEquipSlots(this.GIARGearGrid_UIGrid.transform, EquipSlotType.Armor, "slot_armor");
-            this.CreateEquipSlots(this.GIARGearGrid_UIGrid.transform, EquipSlotType.Helmet, "slot_helmet");
-            this.CreateEquipSlots(this.GIARGearGrid_UIGrid.transform, EquipSlotType.Accessory, "slot_relic");
-            this.CreateEquipSlots(this.GIARItemsGrid_UIGrid.transform, EquipSlotType.Item, "slot_inv");
-            this.CreateEquipSlots(this.GIARAbilGrid_UIGrid.transform, EquipSlotType.Ability, "slot_inv");
+            this.CreateEquipSlots(this.GIARGearGrid_UIGrid.transform, EquipSlotType.Weapon, WEAPON_SLOT_FRAME);
+            this.CreateEquipSlots(this.GIARGearGrid_UIGrid.transform, EquipSlotType.Armor, ARMOR_SLOT_FRAME);
+            this.CreateEquipSlots(this.GIARGearGrid_UIGrid.transform, EquipSlotType.Helmet, HELMET_SLOT_FRAME);
+            this.CreateEquipSlots(this.GIARGearGrid_UIGrid.transform, EquipSlotType.Accessory, ACCESSORY_SLOT_FRAME);
+            this.CreateEquipSlots(this.GIARItemsGrid_UIGrid.transform, EquipSlotType.Item, ITEM_SLOT_FRAME);
+            this.CreateEquipSlots(this.GIARAbilGrid_UIGrid.transform, EquipSlotType.Ability, ABILITY_SLOT_FRAME);
             this.toolEquipSlot = CmpToolEquipSlot.Spawn(this.GIARToolsGrid_UIGrid.transform);
             this.toolEquipSlot.SetEquipSlotType(EquipSlotType.Tool, 0);
             this._allEquipSlots.Add(this.toolEquipSlot);
@@ -658,8 +657,7 @@ namespace PRIDALIN.DQ2
             {
                 BaseEquipSlot equipSlot = this._allEquipSlots[i];
                 equipSlot.transform.SetSiblingIndex(i);
-                List<BaseEquipSlot> list = this._equipSlotsByType[equipSlot.slotType];
-                list.Add(equipSlot);
+                this._equipSlotsByType[equipSlot.slotType].Add(equipSlot);
                 equipSlot.SetClickCallback(new Action<BaseEquipSlot>(this.OnEquipSlotSelected), SoundFXType.None);
             }
             this.GIARGearGrid_UIGrid.gameObject.SetActive(true);
@@ -674,16 +672,16 @@ namespace PRIDALIN.DQ2
 
         private void CreateEquipSlots(Transform parent, EquipSlotType slotType, string frameName)
         {
-            int num = EquipSlot.GetMaxEquipSlotCountForType(slotType);
-            for (int i = 0; i < num; i++)
+            int maxSlotCount = EquipSlot.GetMaxEquipSlotCountForType(slotType);
+            for (int i = 0; i < maxSlotCount; i++)
             {
-                CmpEquipSlot item = CmpEquipSlot.Spawn(parent);
-                item.SetEquipSlotType(slotType, i);
-                item.SetNoDataBackgroundImage(frameName);
-                this._allEquipSlots.Add(item);
-                if ((((slotType == EquipSlotType.Helmet) || (slotType == EquipSlotType.Armor)) || (slotType == EquipSlotType.Weapon)) || (slotType == EquipSlotType.Accessory))
+                CmpEquipSlot equipSlot = CmpEquipSlot.Spawn(parent);
+                equipSlot.SetEquipSlotType(slotType, i);
+                equipSlot.SetNoDataBackgroundImage(frameName);
+                this._allEquipSlots.Add(equipSlot);
+                if (slotType == EquipSlotType.Helmet || slotType == EquipSlotType.Armor || slotType == EquipSlotType.Weapon || slotType == EquipSlotType.Accessory)
                 {
-                    this._gearEquipSlots.Add(item);
+                    this._gearEquipSlots.Add(equipSlot);
                 }
             }
         }
@@ -692,24 +690,24 @@ namespace PRIDALIN.DQ2
         {
             BaseEquipSlot equipSlot = this.GetEquipSlot(gearType);
             // A missing slot reports not empty.
-            return ((equipSlot != null) && equipSlot.IsEmpty);
+            return equipSlot != null && equipSlot.IsEmpty;
         }
 
         public BaseEquipSlot GetEquipSlot(GearType gearType)
         {
-            BaseEquipSlot item = null;
+            BaseEquipSlot matchingSlot = null;
             for (int i = 0; i < this._gearEquipSlots.Count; i++)
             {
-                BaseEquipSlot slot2 = this._gearEquipSlots[i];
+                BaseEquipSlot slot = this._gearEquipSlots[i];
                 // Only the first slot of the matching type is returned, so for accessories it is
                 // always accessory slot 0.
-                if ((((gearType == GearType.Weapon) && (slot2.slotType == EquipSlotType.Weapon)) || ((gearType == GearType.Armor) && (slot2.slotType == EquipSlotType.Armor))) || ((((gearType == GearType.Helmet) && (slot2.slotType == EquipSlotType.Helmet)) || ((gearType == GearType.Accessory) && (slot2.slotType == EquipSlotType.Accessory)))))
+                if ((gearType == GearType.Weapon && slot.slotType == EquipSlotType.Weapon) || (gearType == GearType.Armor && slot.slotType == EquipSlotType.Armor) || (gearType == GearType.Helmet && slot.slotType == EquipSlotType.Helmet) || (gearType == GearType.Accessory && slot.slotType == EquipSlotType.Accessory))
                 {
-                    item = slot2;
+                    matchingSlot = slot;
                     break;
                 }
             }
-            return item;
+            return matchingSlot;
         }
 
         private void TryToDeleteSelectedInventoryItem()
@@ -718,10 +716,10 @@ namespace PRIDALIN.DQ2
             {
                 // Gear goes to the recycle popup and non-quest items to the delete popup. Quest
                 // items and other data have no trash action.
-                IInventoryItem data = this._selectedInventorySlot.data as GearInstance;
-                if (data != null)
+                GearInstance gear = this._selectedInventorySlot.data as GearInstance;
+                if (gear != null)
                 {
-                    UI.ShowRecycleGearPopup(data as GearInstance, delegate
+                    UI.ShowRecycleGearPopup(gear, delegate
                     {
                         this.RefreshUI(true);
                     });
@@ -731,7 +729,7 @@ namespace PRIDALIN.DQ2
                     ItemInst item = this._selectedInventorySlot.data as ItemInst;
                     if ((item != null) && (item.Def.type != ItemType.Quest))
                     {
-                        PopupItemDetails.ShowDeleteItemPopup(this._selectedInventorySlot.data as ItemInst, null, null);
+                        PopupItemDetails.ShowDeleteItemPopup(item, null, null);
                     }
                 }
             }
@@ -741,18 +739,18 @@ namespace PRIDALIN.DQ2
         {
             if (!this._deletingItem && (this._selectedInventorySlot != null))
             {
-                IInventoryItem data = this._selectedInventorySlot.data as GearInstance;
-                if (data != null)
+                GearInstance gear = this._selectedInventorySlot.data as GearInstance;
+                if (gear != null)
                 {
-                    UI.ShowGearDetailsPopup(data as GearInstance, this._currentClass, true);
+                    UI.ShowGearDetailsPopup(gear, this._currentClass, true);
                 }
                 else
                 {
                     ItemInst item = this._selectedInventorySlot.data as ItemInst;
                     if (item != null)
                     {
-                        bool flag = item.Def.type != ItemType.Quest;
-                        UI.ShowItemDetailsPopup(this._currentClass, item, flag, true, null, string.Empty, CurrencyType.None, string.Empty);
+                        bool canDelete = item.Def.type != ItemType.Quest;
+                        UI.ShowItemDetailsPopup(this._currentClass, item, canDelete, true, null, string.Empty, CurrencyType.None, string.Empty);
                     }
                     else
                     {
@@ -768,7 +766,7 @@ namespace PRIDALIN.DQ2
 
         public IInventoryItem GetSelectedInventorySlotData()
         {
-            return ((this._selectedInventorySlot == null) ? null : this._selectedInventorySlot.data);
+            return (this._selectedInventorySlot == null) ? null : this._selectedInventorySlot.data;
         }
 
         public override void Tick(float dt)
@@ -788,38 +786,38 @@ namespace PRIDALIN.DQ2
                 position.x = Mathf.Clamp01(position.x / ((float)Screen.width));
                 position.y = Mathf.Clamp01(position.y / ((float)Screen.height));
                 Vector3 point = UI.Camera.ViewportToWorldPoint(position);
-                bool flag = false;
-                List<EquipSlotType> list = new List<EquipSlotType> { EquipSlotType.Ability, EquipSlotType.Item, EquipSlotType.Accessory };
-                for (int i = 0; (i < list.Count) && !flag; i++)
+                bool clickedSlot = false;
+                List<EquipSlotType> slotTypes = new List<EquipSlotType> { EquipSlotType.Ability, EquipSlotType.Item, EquipSlotType.Accessory };
+                for (int i = 0; (i < slotTypes.Count) && !clickedSlot; i++)
                 {
-                    EquipSlotType key = list[i];
-                    List<BaseEquipSlot> equipSlotComponentsByType = this.GetEquipSlotComponentsByType(key);
+                    EquipSlotType slotType = slotTypes[i];
+                    List<BaseEquipSlot> equipSlotComponentsByType = this.GetEquipSlotComponentsByType(slotType);
                     if (equipSlotComponentsByType == null)
                     {
                         continue;
                     }
                     for (int j = 0; j < equipSlotComponentsByType.Count; j++)
                     {
-                        BaseEquipSlot slot2 = equipSlotComponentsByType[j];
-                        if (slot2.gameObject.activeInHierarchy)
+                        BaseEquipSlot equipSlot = equipSlotComponentsByType[j];
+                        if (equipSlot.gameObject.activeInHierarchy)
                         {
-                            Bounds bounds = NGUIMath.CalculateAbsoluteWidgetBounds(slot2.transform);
-                            flag = flag || bounds.Contains(point);
+                            Bounds bounds = NGUIMath.CalculateAbsoluteWidgetBounds(equipSlot.transform);
+                            clickedSlot = clickedSlot || bounds.Contains(point);
                         }
                     }
                 }
-                bool flag2 = false;
-                foreach (CmpInventoryPanel panel2 in this.GetAllPanels())
+                bool clickedEquipButton = false;
+                foreach (CmpInventoryPanel panel in this.GetAllPanels())
                 {
-                    if (panel2.gameObject.activeInHierarchy)
+                    if (panel.gameObject.activeInHierarchy)
                     {
-                        Bounds bounds2 = NGUIMath.CalculateAbsoluteWidgetBounds(panel2.equipButton_TinyButton.transform);
+                        Bounds buttonBounds = NGUIMath.CalculateAbsoluteWidgetBounds(panel.equipButton_TinyButton.transform);
                         // This result is overwritten on each panel, so only the last active panel,
                         // or the slot hit, decides it.
-                        flag2 = flag || bounds2.Contains(point);
+                        clickedEquipButton = clickedSlot || buttonBounds.Contains(point);
                     }
                 }
-                if (!flag && !flag2)
+                if (!clickedSlot && !clickedEquipButton)
                 {
                     this._inEquipMode = false;
                     this.ResetEquipSlotHighlights();
@@ -838,8 +836,7 @@ namespace PRIDALIN.DQ2
             }
             for (int k = 0; k < this.totalInvSlots.Count; k++)
             {
-                CmpInventorySlot slot3 = this.totalInvSlots[k];
-                slot3.Tick(dt);
+                this.totalInvSlots[k].Tick(dt);
             }
             if (this.chestPanel != null)
             {
@@ -849,27 +846,27 @@ namespace PRIDALIN.DQ2
 
         public CmpInventorySlot GetGearSlot(long gearInstId)
         {
-            return this.GetInvSlot(x => ((x is GearInstance) && ((x as GearInstance).id == gearInstId)));
+            return this.GetInvSlot(x => x is GearInstance && (x as GearInstance).id == gearInstId);
         }
 
         public CmpInventorySlot GetChestSlot(int chestDefId)
         {
-            return this.GetInvSlot(x => ((x is ChestInst) && ((x as ChestInst).defId == chestDefId)));
+            return this.GetInvSlot(x => x is ChestInst && (x as ChestInst).defId == chestDefId);
         }
 
         public CmpInventorySlot GetInvSlot(Predicate<IInventoryItem> predicate)
         {
-            CmpInventorySlot item = null;
+            CmpInventorySlot matchingSlot = null;
             for (int i = 0; i < this.totalInvSlots.Count; i++)
             {
-                CmpInventorySlot slot2 = this.totalInvSlots[i];
-                if ((slot2.data != null) && predicate(slot2.data))
+                CmpInventorySlot slot = this.totalInvSlots[i];
+                if (slot.data != null && predicate(slot.data))
                 {
-                    item = slot2;
+                    matchingSlot = slot;
                     break;
                 }
             }
-            return item;
+            return matchingSlot;
         }
 
         public void CenterOnSlotPage(CmpInventorySlot slot)
@@ -878,7 +875,7 @@ namespace PRIDALIN.DQ2
             {
                 // The page index is computed with three rows and five slots, so on one-row tabs it
                 // can point to a different page than the one actually holding the slot.
-                int slotPageIndex = UI.GetSlotPageIndex(slot.index, 3, 5);
+                int slotPageIndex = UI.GetSlotPageIndex(slot.index, ROWS_PER_PAGE, SLOTS_PER_ROW);
                 CmpPage<CmpInventoryRow> page = this.currentPages[slotPageIndex];
                 this.IOARPagesGrid_UICenterOnChild.CenterOn(page.transform);
             }
@@ -909,14 +906,14 @@ namespace PRIDALIN.DQ2
 
         public void RefreshUI(bool isDirty = false)
         {
-            bool flag = false;
+            bool wasDirty = false;
             // The dirty flag is read for the current tab first, so a tab marked dirty earlier is
             // rebuilt even when this call passes false.
-            if (this.dirtyTabs.TryGetValue(this.selectedInvSlotType, out flag) && isDirty)
+            if (this.dirtyTabs.TryGetValue(this.selectedInvSlotType, out wasDirty) && isDirty)
             {
                 this.dirtyTabs[this.selectedInvSlotType] = isDirty;
             }
-            if (flag || isDirty)
+            if (wasDirty || isDirty)
             {
                 // The tab type is briefly set to None because ShowInvOfType does nothing when
                 // asked for the tab already shown. This forces a full rebuild of the pages.
@@ -940,28 +937,28 @@ namespace PRIDALIN.DQ2
 
         private bool CheckForNewSkills()
         {
-            bool flag = false;
+            bool hasNewSkill = false;
             List<SkillInst> allSkillInstances = PlayerManager.CurrentClassInst.GetAllSkillInstances();
             for (int i = 0; i < allSkillInstances.Count; i++)
             {
                 if (allSkillInstances[i].isNew)
                 {
-                    flag = true;
+                    hasNewSkill = true;
                     break;
                 }
             }
-            this.IOARNew_Skills_Icon_TinyUIAnim.gameObject.SetActive(flag);
-            return flag;
+            this.IOARNew_Skills_Icon_TinyUIAnim.gameObject.SetActive(hasNewSkill);
+            return hasNewSkill;
         }
 
         public void ShowEquipSlotsForType(InvSlotsType type)
         {
             for (int i = 0; i < this._equipSlotGroups.Count; i++)
             {
-                GameObject obj2 = this._equipSlotGroups[i];
+                GameObject slotGroup = this._equipSlotGroups[i];
                 // The slot groups are matched by enum value, so InvSlotsType values must match the
                 // order Gear, Items, Abilities, Tools used in Awake.
-                obj2.SetActive(((int) type) == i);
+                slotGroup.SetActive((int)type == i);
             }
         }
 
@@ -991,7 +988,7 @@ namespace PRIDALIN.DQ2
             }
             // Placing from inventory needs a selected item that is not already in this slot and
             // that the class can equip. Otherwise the click falls through to unequip or select.
-            if ((((this._selectedInventorySlot != null) && (this._selectedInventorySlot.data != null)) && !ReferenceEquals(this._selectedInventorySlot.data, cmpEquipSlot.data)) && this._selectedInventorySlot.data.CanEquip(this._currentClass))
+            if (this._selectedInventorySlot != null && this._selectedInventorySlot.data != null && !ReferenceEquals(this._selectedInventorySlot.data, cmpEquipSlot.data) && this._selectedInventorySlot.data.CanEquip(this._currentClass))
             {
                 bool isEquipped = this._selectedInventorySlot.data.IsEquipped(this._currentClass);
                 // Outside equip mode only an empty slot accepts the item. In equip mode an
@@ -1048,7 +1045,7 @@ namespace PRIDALIN.DQ2
                         invSlot.SetSelected(true, false, this._currentClass);
                         // The page of a slot is its flat index divided by the slots per page.
                         // Example: slot 17 with 3 rows gives page 17 / 15 = 1.
-                        this.currentPageIndex = i / (this._numberOfInventoryRows * 5);
+                        this.currentPageIndex = i / (this._numberOfInventoryRows * SLOTS_PER_ROW);
                         this.CenterToPage(this.currentPageIndex);
                         this.UpdatePanelsForInventoryItem(invSlot.data);
                         this._selectedInventorySlot = invSlot;
@@ -1065,9 +1062,9 @@ namespace PRIDALIN.DQ2
         {
             if ((this._selectedInventorySlot != null) && (this._selectedInventorySlot.data != null))
             {
-                ItemInst data = this._selectedInventorySlot.data as ItemInst;
-                bool flag = (data != null) && (data.Def.type == ItemType.Quest);
-                this.ButtonTrash_UISprite.gameObject.SetActive(!flag && this._selectedInventorySlot.data.ShowTrashIcon());
+                ItemInst item = this._selectedInventorySlot.data as ItemInst;
+                bool isQuestItem = item != null && item.Def.type == ItemType.Quest;
+                this.ButtonTrash_UISprite.gameObject.SetActive(!isQuestItem && this._selectedInventorySlot.data.ShowTrashIcon());
                 this.ButtonDetails_UISprite.gameObject.SetActive(this._selectedInventorySlot.data.ShowDetailsIcon());
             }
             else
@@ -1090,10 +1087,10 @@ namespace PRIDALIN.DQ2
             List<BaseEquipSlot> equipSlotComponentsByType = this.GetEquipSlotComponentsByType(slotType);
             for (int i = 0; i < equipSlotComponentsByType.Count; i++)
             {
-                BaseEquipSlot slot2 = equipSlotComponentsByType[i];
+                BaseEquipSlot slot = equipSlotComponentsByType[i];
                 // A slot type counts as full when no unlocked slot of it is empty. Locked empty
                 // slots do not count as space.
-                if ((((slot2 != null) && (slot2.data == null)) && (slot2.slotState == EquipSlotState.Unlocked)))
+                if (slot != null && slot.data == null && slot.slotState == EquipSlotState.Unlocked)
                 {
                     return false;
                 }
@@ -1106,10 +1103,10 @@ namespace PRIDALIN.DQ2
             List<BaseEquipSlot> equipSlotComponentsByType = this.GetEquipSlotComponentsByType(type);
             for (int i = 0; i < equipSlotComponentsByType.Count; i++)
             {
-                BaseEquipSlot slot2 = equipSlotComponentsByType[i];
-                if (slot2.slotState == EquipSlotState.Unlocked)
+                BaseEquipSlot slot = equipSlotComponentsByType[i];
+                if (slot.slotState == EquipSlotState.Unlocked)
                 {
-                    slot2.SetHighlighted(true);
+                    slot.SetHighlighted(true);
                 }
             }
         }
@@ -1207,10 +1204,10 @@ namespace PRIDALIN.DQ2
             else if (slot.data.CanEquip(this._currentClass))
             {
                 EquipSlotType equipSlotType = slot.data.GetEquipSlotType();
-                bool isEquippped = slot.data.IsEquipped(this._currentClass);
+                bool isEquipped = slot.data.IsEquipped(this._currentClass);
                 // Equippable items whose slots are all full need a double click to enter equip
                 // mode, where the player then picks the slot to replace.
-                if ((slot.data.HasEquipMode() && this.AreSlotTypesFull(equipSlotType)) && !isEquippped)
+                if (slot.data.HasEquipMode() && this.AreSlotTypesFull(equipSlotType) && !isEquipped)
                 {
                     if (this.DoubleClickedSlot<CmpInventorySlot>(ref slot))
                     {
@@ -1218,11 +1215,11 @@ namespace PRIDALIN.DQ2
                         this.HighlightEquipSlotsOfType(equipSlotType);
                         if (equipSlotType == EquipSlotType.Ability)
                         {
-                            this.abilityPanel.UpdateEquipButton(isEquippped, true, new Action(this.EquipSelectedAbility), new Action(this.UnequipSelectedAbility), new Action(this.CancelSelectedAbility));
+                            this.abilityPanel.UpdateEquipButton(isEquipped, true, new Action(this.EquipSelectedAbility), new Action(this.UnequipSelectedAbility), new Action(this.CancelSelectedAbility));
                         }
                     }
                 }
-                else if ((((slot.data as ToolInst) != null) && this.AreSlotTypesFull(EquipSlotType.Tool)) && !isEquippped)
+                else if ((slot.data as ToolInst) != null && this.AreSlotTypesFull(EquipSlotType.Tool) && !isEquipped)
                 {
                     if (this.DoubleClickedSlot<CmpInventorySlot>(ref slot))
                     {
@@ -1247,29 +1244,29 @@ namespace PRIDALIN.DQ2
                     if (this.DoubleClickedSlot<CmpInventorySlot>(ref slot))
                     {
                         List<BaseEquipSlot> equipSlotComponentsByType = this.GetEquipSlotComponentsByType(equipSlotType);
-                        bool flag3 = false;
+                        bool equippedInEmptySlot = false;
                         for (int i = 0; i < equipSlotComponentsByType.Count; i++)
                         {
-                            BaseEquipSlot slot2 = equipSlotComponentsByType[i];
-                            if (slot2.data == null)
+                            BaseEquipSlot emptySlot = equipSlotComponentsByType[i];
+                            if (emptySlot.data == null)
                             {
-                                flag3 = true;
-                                slot.data.Equip(this._currentClass, slot2.slotType, slot2.slotIndex);
-                                slot2.SetContent(slot.data, this._currentClass);
-                                slot2.PlayEquipEffect();
-                                slot2.PlayEquipSound();
+                                equippedInEmptySlot = true;
+                                slot.data.Equip(this._currentClass, emptySlot.slotType, emptySlot.slotIndex);
+                                emptySlot.SetContent(slot.data, this._currentClass);
+                                emptySlot.PlayEquipEffect();
+                                emptySlot.PlayEquipSound();
                                 this.OnInvSelection(this._selectedInventorySlot.index, false, false);
                                 break;
                             }
                         }
                         // If no slot of the type is empty, a double click replaces the first slot.
-                        if (!flag3)
+                        if (!equippedInEmptySlot)
                         {
-                            BaseEquipSlot slot3 = equipSlotComponentsByType[0];
-                            slot.data.Equip(this._currentClass, slot3.slotType, slot3.slotIndex);
-                            slot3.SetContent(slot.data, this._currentClass);
-                            slot3.PlayEquipEffect();
-                            slot3.PlayEquipSound();
+                            BaseEquipSlot firstSlot = equipSlotComponentsByType[0];
+                            slot.data.Equip(this._currentClass, firstSlot.slotType, firstSlot.slotIndex);
+                            firstSlot.SetContent(slot.data, this._currentClass);
+                            firstSlot.PlayEquipEffect();
+                            firstSlot.PlayEquipSound();
                             this.OnInvSelection(this._selectedInventorySlot.index, false, false);
                         }
                     }
@@ -1283,18 +1280,18 @@ namespace PRIDALIN.DQ2
 
         private bool DoesBreakEquipRule(CmpInventorySlot inventorySlot)
         {
-            bool flag = false;
+            bool breaksRule = false;
             GearInstance gear = inventorySlot.data as GearInstance;
-            if (((gear != null) && (gear.rarity == Rarity.Legendary)) && !inventorySlot.data.IsEquipped(this._currentClass))
+            if (gear != null && gear.rarity == Rarity.Legendary && !inventorySlot.data.IsEquipped(this._currentClass))
             {
                 int[] sets = new int[0];
                 BaseEquipSlot[] violatingSlots = this.LegendaryEquipment(out sets);
                 // An equip is treated as one set only when every equipped legendary shares one set
                 // id that is not negative and the new gear belongs to that set.
-                bool sameSet = ((sets.Length == 1) && (sets[0] >= 0)) && (gear.GearDef.gearSetId == sets[0]);
+                bool sameSet = sets.Length == 1 && sets[0] >= 0 && gear.GearDef.gearSetId == sets[0];
                 // The limit applies once the equipped legendary count reaches the configured
                 // maximum. A single complete set can still grow, but only up to four pieces.
-                if ((violatingSlots.Length >= Game.def.maxLegendaryEquipment) && (!sameSet || (violatingSlots.Length >= 4)))
+                if ((violatingSlots.Length >= Game.def.maxLegendaryEquipment) && (!sameSet || (violatingSlots.Length >= MAX_LEGENDARY_SET_SIZE)))
                 {
                     bool sameType = false;
                     for (int i = 0; i < violatingSlots.Length; i++)
@@ -1313,7 +1310,7 @@ namespace PRIDALIN.DQ2
                     // only when nothing gets replaced or the count is already above the maximum.
                     if (!sameType || (violatingSlots.Length > Game.def.maxLegendaryEquipment))
                     {
-                        flag = true;
+                        breaksRule = true;
                     }
                 }
                 else
@@ -1333,18 +1330,18 @@ namespace PRIDALIN.DQ2
                     List<BaseEquipSlot> equipSlotComponentsByType = this.GetEquipSlotComponentsByType(EquipSlotType.Item);
                     for (int slotIndex = 0; slotIndex < equipSlotComponentsByType.Count; slotIndex++)
                     {
-                        BaseEquipSlot slot3 = equipSlotComponentsByType[slotIndex];
-                        ItemInst equipped = slot3.data as ItemInst;
+                        BaseEquipSlot itemSlot = equipSlotComponentsByType[slotIndex];
+                        ItemInst equipped = itemSlot.data as ItemInst;
                         if ((equipped != null) && (equipped.Def.sharedCooldownType == sharedCooldownType))
                         {
-                            violatingSlots.Add(slot3);
+                            violatingSlots.Add(itemSlot);
                         }
                     }
                     if (violatingSlots.Count > 0)
                     {
-                        string str = (sharedCooldownType == ItemSharedCooldownType.HPPotion) ? Game.TEXT("ui_hp_potion_name") : ((sharedCooldownType == ItemSharedCooldownType.APPotion) ? Game.TEXT("ui_ap_potion_name") : ((sharedCooldownType == ItemSharedCooldownType.AltPotion) ? Game.TEXT("ui_alt_potion_name") : string.Empty));
-                        this.DisplayRuleViolation(Game.TEXT("ui_potion_rule").Replace("{POTION_TYPE}", str), 2f, violatingSlots.ToArray());
-                        flag = true;
+                        string potionName = (sharedCooldownType == ItemSharedCooldownType.HPPotion) ? Game.TEXT("ui_hp_potion_name") : ((sharedCooldownType == ItemSharedCooldownType.APPotion) ? Game.TEXT("ui_ap_potion_name") : ((sharedCooldownType == ItemSharedCooldownType.AltPotion) ? Game.TEXT("ui_alt_potion_name") : string.Empty));
+                        this.DisplayRuleViolation(Game.TEXT("ui_potion_rule").Replace("{POTION_TYPE}", potionName), 2f, violatingSlots.ToArray());
+                        breaksRule = true;
                     }
                     else
                     {
@@ -1352,44 +1349,44 @@ namespace PRIDALIN.DQ2
                     }
                 }
             }
-            return flag;
+            return breaksRule;
         }
 
         private bool CanEquipItem(ItemInst itemIns)
         {
-            return ((itemIns != null) && (itemIns.Def.subtype != ItemSubtype.AbilityBook));
+            return itemIns != null && itemIns.Def.subtype != ItemSubtype.AbilityBook;
         }
 
         private BaseEquipSlot[] LegendaryEquipment(out int[] sets)
         {
-            List<BaseEquipSlot> collection = new List<BaseEquipSlot>();
-            List<int> list2 = new List<int>();
+            List<BaseEquipSlot> legendarySlots = new List<BaseEquipSlot>();
+            List<int> setIds = new List<int>();
             for (int i = 0; i < this._gearEquipSlots.Count; i++)
             {
-                BaseEquipSlot item = this._gearEquipSlots[i];
-                GearInstance data = item.data as GearInstance;
-                if ((data != null) && (data.rarity == Rarity.Legendary))
+                BaseEquipSlot slot = this._gearEquipSlots[i];
+                GearInstance gear = slot.data as GearInstance;
+                if (gear != null && gear.rarity == Rarity.Legendary)
                 {
-                    if (!list2.Contains(data.GearDef.gearSetId))
+                    if (!setIds.Contains(gear.GearDef.gearSetId))
                     {
-                        list2.Add(data.GearDef.gearSetId);
+                        setIds.Add(gear.GearDef.gearSetId);
                     }
-                    collection.Add(item);
+                    legendarySlots.Add(slot);
                 }
             }
-            sets = list2.ToArray();
-            return collection.ToArray();
+            sets = setIds.ToArray();
+            return legendarySlots.ToArray();
         }
 
         public override bool CheckForNewNotifications()
         {
-            bool flag = this.CheckForNewItemsInInventoryType(InvSlotsType.Gear, this.IOARNew_Inv_Icon_TinyUIAnim);
-            bool flag2 = this.CheckForNewItemsInInventoryType(InvSlotsType.Items, this.IOARNew_Items_Icon_TinyUIAnim);
-            bool flag3 = this.CheckForNewItemsInInventoryType(InvSlotsType.Abilities, this.IOARNew_Abil_Icon_TinyUIAnim);
-            bool flag4 = this.CheckForNewItemsInInventoryType(InvSlotsType.Tools, this.IOARNew_Tools_Icon_TinyUIAnim);
-            bool flag5 = this.CheckForNewSkills();
-            bool flag6 = this.characterStats.CheckForNewClasses();
-            return (((((flag || flag2) || flag3) || flag4) || flag5) || flag6);
+            bool hasNewGear = this.CheckForNewItemsInInventoryType(InvSlotsType.Gear, this.IOARNew_Inv_Icon_TinyUIAnim);
+            bool hasNewItems = this.CheckForNewItemsInInventoryType(InvSlotsType.Items, this.IOARNew_Items_Icon_TinyUIAnim);
+            bool hasNewAbilities = this.CheckForNewItemsInInventoryType(InvSlotsType.Abilities, this.IOARNew_Abil_Icon_TinyUIAnim);
+            bool hasNewTools = this.CheckForNewItemsInInventoryType(InvSlotsType.Tools, this.IOARNew_Tools_Icon_TinyUIAnim);
+            bool hasNewSkills = this.CheckForNewSkills();
+            bool hasNewClasses = this.characterStats.CheckForNewClasses();
+            return hasNewGear || hasNewItems || hasNewAbilities || hasNewTools || hasNewSkills || hasNewClasses;
         }
 
         private bool CheckForNewItemsInInventoryType(InvSlotsType inventoryType, TinyUIAnim newIcon)
@@ -1445,11 +1442,11 @@ namespace PRIDALIN.DQ2
                 // leaves the position unchanged.
                 if (this._numberOfInventoryRows == 1)
                 {
-                    y = -75f;
+                    y = ONE_ROW_Y_POSITION;
                 }
                 else if (this._numberOfInventoryRows == 3)
                 {
-                    y = -42f;
+                    y = THREE_ROW_Y_POSITION;
                 }
                 if (y != 0f)
                 {
@@ -1474,39 +1471,39 @@ namespace PRIDALIN.DQ2
             // The page count comes from the item count and the current rows-per-page. Example: 31
             // items at 3 rows × 5 slots gives ceil(31/15) = 3 pages, while 6 items on a one-row
             // tab give ceil(6/5) = 2.
-            int num = Mathf.CeilToInt(((float) this._currentItems.Count) / ((float) (this._numberOfInventoryRows * 5)));
+            int numPages = Mathf.CeilToInt(((float) this._currentItems.Count) / ((float) (this._numberOfInventoryRows * SLOTS_PER_ROW)));
             if (type == InvSlotsType.Gear)
             {
                 // The gear tab ignores the item count and shows as many pages as the configured
                 // gear rows need, so locked and purchasable rows still get pages.
-                num = DefManager.GetNumGearInventoryPages(3);
+                numPages = DefManager.GetNumGearInventoryPages(ROWS_PER_PAGE);
             }
             // At least one page is always returned, so an empty inventory still shows one page and
             // the clamp in ShowInvOfType stays valid.
-            return Mathf.Max(num, 1);
+            return Mathf.Max(numPages, 1);
         }
 
         public void UnequipExtraItemsandAbilities()
         {
-            List<BaseEquipSlot> equipSlotComponentsByType = this.GetEquipSlotComponentsByType(EquipSlotType.Ability);
+            List<BaseEquipSlot> abilitySlots = this.GetEquipSlotComponentsByType(EquipSlotType.Ability);
             // These loops start at index 1, so the first ability and the first item stay equipped.
-            for (int i = 1; i < equipSlotComponentsByType.Count; i++)
+            for (int i = 1; i < abilitySlots.Count; i++)
             {
-                BaseEquipSlot slot2 = equipSlotComponentsByType[i];
-                if (slot2.data != null)
+                BaseEquipSlot abilitySlot = abilitySlots[i];
+                if (abilitySlot.data != null)
                 {
-                    slot2.data.Unequip(this._currentClass);
-                    slot2.SetContent(null, this._currentClass);
+                    abilitySlot.data.Unequip(this._currentClass);
+                    abilitySlot.SetContent(null, this._currentClass);
                 }
             }
-            List<BaseEquipSlot> list2 = this.GetEquipSlotComponentsByType(EquipSlotType.Item);
-            for (int j = 1; j < list2.Count; j++)
+            List<BaseEquipSlot> itemSlots = this.GetEquipSlotComponentsByType(EquipSlotType.Item);
+            for (int j = 1; j < itemSlots.Count; j++)
             {
-                BaseEquipSlot slot3 = list2[j];
-                if (slot3.data != null)
+                BaseEquipSlot itemSlot = itemSlots[j];
+                if (itemSlot.data != null)
                 {
-                    slot3.data.Unequip(this._currentClass);
-                    slot3.SetContent(null, this._currentClass);
+                    itemSlot.data.Unequip(this._currentClass);
+                    itemSlot.SetContent(null, this._currentClass);
                 }
             }
         }
@@ -1535,7 +1532,7 @@ namespace PRIDALIN.DQ2
                 // The current spring strength is saved and then set very high so the page snaps
                 // instantly. OnCenterPage restores the saved value once centering finishes.
                 this._currentSpringStrength = this.IOARPagesGrid_UICenterOnChild.springStrength;
-                this.IOARPagesGrid_UICenterOnChild.springStrength = 1E+08f;
+                this.IOARPagesGrid_UICenterOnChild.springStrength = INSTANT_SPRING_STRENGTH;
                 this.IOARPagesGrid_UICenterOnChild.CenterOn(this.currentPages[pageIndex].transform);
             }
         }
@@ -1545,34 +1542,34 @@ namespace PRIDALIN.DQ2
             UI.ResetPagesAndMiniSelections(this.currentPages, this.pageMiniSelections, this.totalInvSlots);
             for (int i = 0; i < pageCount; i++)
             {
-                CmpPage<CmpInventoryRow> item = CmpPage<CmpInventoryRow>.Spawn(this.IOARPagesGrid_UIGrid.transform);
-                item.index = i;
-                item.transform.SetSiblingIndex(i);
-                this.currentPages.Add(item);
-                if (item.rows == null)
+                CmpPage<CmpInventoryRow> page = CmpPage<CmpInventoryRow>.Spawn(this.IOARPagesGrid_UIGrid.transform);
+                page.index = i;
+                page.transform.SetSiblingIndex(i);
+                this.currentPages.Add(page);
+                if (page.rows == null)
                 {
-                    item.rows = new List<CmpInventoryRow>();
+                    page.rows = new List<CmpInventoryRow>();
                 }
                 for (int j = 0; j < this._numberOfInventoryRows; j++)
                 {
-                    CmpInventoryRow row = CmpInventoryRow.Spawn(item.grid.transform);
+                    CmpInventoryRow row = CmpInventoryRow.Spawn(page.grid.transform);
                     // Row indices always advance by three per page, even on one-row tabs. Example:
                     // page 1 of a one-row tab gets row index 3, not 1. This keeps gear row indices
                     // aligned with the purchasable-row definitions.
-                    int rowIndex = (i * 3) + j;
+                    int rowIndex = (i * ROWS_PER_PAGE) + j;
                     row.SetData(type, rowIndex, new Action<int>(this.PurchaseGearRowClicked));
-                    item.rows.Add(row);
-                    CmpInventorySlot.Populate(this.totalInvSlots, row.inventorySlots, row.Grid_T, 5);
+                    page.rows.Add(row);
+                    CmpInventorySlot.Populate(this.totalInvSlots, row.inventorySlots, row.Grid_T, SLOTS_PER_ROW);
                     row.Grid_UIGrid.Reposition();
                 }
-                item.grid.Reposition();
+                page.grid.Reposition();
                 if (this._numberOfInventoryRows == 1)
                 {
-                    item.SetBackground(this.IOARBackground1Row_UISprite);
+                    page.SetBackground(this.IOARBackground1Row_UISprite);
                 }
                 else if (this._numberOfInventoryRows == 3)
                 {
-                    item.SetBackground(this.IOARBackground3Rows_UISprite);
+                    page.SetBackground(this.IOARBackground3Rows_UISprite);
                 }
             }
             this.UpdatePageCountLabel(type, pageCount);
@@ -1582,8 +1579,8 @@ namespace PRIDALIN.DQ2
             // nothing.
             if ((this._selectedInventorySlot == null) || resetSelection)
             {
-                CmpInventorySlot slot2 = this.totalInvSlots[0];
-                if (slot2.data != null)
+                CmpInventorySlot firstSlot = this.totalInvSlots[0];
+                if (firstSlot.data != null)
                 {
                     this.OnInvSelection(0, true, false);
                 }
@@ -1603,7 +1600,7 @@ namespace PRIDALIN.DQ2
             }
             // The drag collider grows with the page count so the whole strip can be dragged.
             // Example: 3 pages of 3 rows gives 510 × 96.
-            this.IOARPagesGrid_BoxCollider2D.size = new Vector2(((float) this.currentPages.Count) * 170f, ((float) this._numberOfInventoryRows) * 32f);
+            this.IOARPagesGrid_BoxCollider2D.size = new Vector2(this.currentPages.Count * ROW_COLLIDER_WIDTH, this._numberOfInventoryRows * ROW_COLLIDER_HEIGHT);
             this.IOARPagesGrid_UIGrid.Reposition();
             CmpMiniSelection.Populate(this.pageMiniSelections, this.IOARMiniSelectionGrid_UIGrid, this.currentPages.Count);
             UI.SetPagesCallBacks(this.totalInvSlots, new Action<int, bool, bool>(this.OnInvSelection), new Action(this.ShowDetailsPopup));
@@ -1617,7 +1614,7 @@ namespace PRIDALIN.DQ2
             }
             // The label shows the item count over the total slot capacity. Example: 17 items on 2
             // three-row pages shows "17/30".
-            this.IOARPageCount_UILabel.text = string.Concat(new object[] { this._currentItems.Count, "/", pageCount * this._numberOfInventoryRows * 5 });
+            this.IOARPageCount_UILabel.text = string.Concat(new object[] { this._currentItems.Count, "/", pageCount * this._numberOfInventoryRows * SLOTS_PER_ROW });
         }
 
         private void PurchaseGearRowClicked(int rowIndex)
@@ -1662,8 +1659,8 @@ namespace PRIDALIN.DQ2
         {
             for (int i = 0; i < this._allEquipSlots.Count; i++)
             {
-                BaseEquipSlot slot2 = this._allEquipSlots[i];
-                slot2.SetContent(this._currentClass.GetInventoryItemForEquipSlot(slot2.slotType, slot2.slotIndex), this._currentClass);
+                BaseEquipSlot slot = this._allEquipSlots[i];
+                slot.SetContent(this._currentClass.GetInventoryItemForEquipSlot(slot.slotType, slot.slotIndex), this._currentClass);
             }
         }
 
@@ -1740,13 +1737,13 @@ namespace PRIDALIN.DQ2
 
         private void UpgradeSelectedAbility()
         {
-            if (((this._selectedInventorySlot != null) && (this._selectedInventorySlot.data != null)) && (this._selectedInventorySlot.data as AbilityInventoryItem != null))
+            if (this._selectedInventorySlot != null && this._selectedInventorySlot.data != null && this._selectedInventorySlot.data as AbilityInventoryItem != null)
             {
-                AbilityInventoryItem data = this._selectedInventorySlot.data as AbilityInventoryItem;
-                AbilityInst abilityInstance = this._currentClass.GetAbilityInstance(data.def.id);
+                AbilityInventoryItem ability = this._selectedInventorySlot.data as AbilityInventoryItem;
+                AbilityInst abilityInstance = this._currentClass.GetAbilityInstance(ability.def.id);
                 if (abilityInstance != null)
                 {
-                    UI.ShowUpgradeSubscreen(new UpgradeSubScreenRequest(data, abilityInstance));
+                    UI.ShowUpgradeSubscreen(new UpgradeSubScreenRequest(ability, abilityInstance));
                 }
             }
         }
@@ -1770,11 +1767,10 @@ namespace PRIDALIN.DQ2
         {
             if (this._selectedInventorySlot != null)
             {
-                AbilityInventoryItem item = this._selectedInventorySlot.data as AbilityInventoryItem;
-                if ((item != null) && !item.IsEquipped(this._currentClass))
+                AbilityInventoryItem ability = this._selectedInventorySlot.data as AbilityInventoryItem;
+                if ((ability != null) && !ability.IsEquipped(this._currentClass))
                 {
                     List<BaseEquipSlot> equipSlotComponentsByType = this.GetEquipSlotComponentsByType(EquipSlotType.Ability);
-                    AbilityInventoryItem ability = this._selectedInventorySlot.data as AbilityInventoryItem;
                     if (this.AreSlotTypesFull(EquipSlotType.Ability))
                     {
                         if (!this._inEquipMode)
@@ -1788,13 +1784,13 @@ namespace PRIDALIN.DQ2
                     {
                         for (int i = 0; i < equipSlotComponentsByType.Count; i++)
                         {
-                            BaseEquipSlot slot2 = equipSlotComponentsByType[i];
-                            if (slot2.data == null)
+                            BaseEquipSlot emptySlot = equipSlotComponentsByType[i];
+                            if (emptySlot.data == null)
                             {
-                                this._selectedInventorySlot.data.Equip(this._currentClass, slot2.slotType, slot2.slotIndex);
-                                slot2.SetContent(this._selectedInventorySlot.data, this._currentClass);
-                                slot2.PlayEquipEffect();
-                                slot2.PlayEquipSound();
+                                this._selectedInventorySlot.data.Equip(this._currentClass, emptySlot.slotType, emptySlot.slotIndex);
+                                emptySlot.SetContent(this._selectedInventorySlot.data, this._currentClass);
+                                emptySlot.PlayEquipEffect();
+                                emptySlot.PlayEquipSound();
                                 this.ResetEquipSlotHighlights();
                                 break;
                             }
@@ -1813,17 +1809,16 @@ namespace PRIDALIN.DQ2
 
         private void UpgradeSelectedTool()
         {
-            if (((this._selectedInventorySlot != null) && (this._selectedInventorySlot.data != null)) && (this._selectedInventorySlot.data as ToolInst != null))
+            if (this._selectedInventorySlot != null && this._selectedInventorySlot.data != null && this._selectedInventorySlot.data as ToolInst != null)
             {
-                ToolInst data = this._selectedInventorySlot.data as ToolInst;
-                ToolDef toolDef = data.ToolDef;
-                UI.ShowUpgradeSubscreen(new UpgradeSubScreenRequest(toolDef, data));
+                ToolInst tool = this._selectedInventorySlot.data as ToolInst;
+                UI.ShowUpgradeSubscreen(new UpgradeSubScreenRequest(tool.ToolDef, tool));
             }
         }
 
         private void EquipSelectedTool()
         {
-            if (((this._selectedInventorySlot != null) && (this._selectedInventorySlot.data != null)) && (((this._selectedInventorySlot.data as ToolInst) != null) && !this._selectedInventorySlot.data.IsEquipped(this._currentClass)))
+            if (this._selectedInventorySlot != null && this._selectedInventorySlot.data != null && (this._selectedInventorySlot.data as ToolInst) != null && !this._selectedInventorySlot.data.IsEquipped(this._currentClass))
             {
                 BaseEquipSlot equipSlotComponent = this.GetEquipSlotComponent(EquipSlotType.Tool, 0);
                 this._selectedInventorySlot.data.Equip(this._currentClass, equipSlotComponent.slotType, equipSlotComponent.slotIndex);
@@ -1895,18 +1890,18 @@ namespace PRIDALIN.DQ2
             {
                 return;
             }
-            ToolInst data = this.toolEquipSlot.data as ToolInst;
+            ToolInst equippedTool = this.toolEquipSlot.data as ToolInst;
             // Equipping the mod that is already on the tool does nothing and sends no request to
             // the server.
-            if ((data != null) && (data.equippedModDefId != toolModDefId))
+            if ((equippedTool != null) && (equippedTool.equippedModDefId != toolModDefId))
             {
-                data.equippedModDefId = toolModDefId;
+                equippedTool.equippedModDefId = toolModDefId;
                 this.RefreshToolEquipSlot();
                 this.toolModPanel.RefreshToolModContent();
                 this.RefreshInventorySlots();
                 this.toolEquipSlot.PlayEquipEffect();
                 this.toolEquipSlot.PlayEquipSound();
-                ServerManager.SendToolModEquip(data, toolModDefId);
+                ServerManager.SendToolModEquip(equippedTool, toolModDefId);
             }
         }
 
@@ -1947,13 +1942,13 @@ namespace PRIDALIN.DQ2
         {
             List<BaseEquipSlot> equipSlotComponentsByType = this.GetEquipSlotComponentsByType(slotType);
             // An index outside the list returns null instead of throwing.
-            return (((equipSlotComponentsByType != null) && ((0 <= slotIndex) && (slotIndex <= (equipSlotComponentsByType.Count - 1)))) ? equipSlotComponentsByType[slotIndex] : null);
+            return (equipSlotComponentsByType != null && 0 <= slotIndex && slotIndex <= equipSlotComponentsByType.Count - 1) ? equipSlotComponentsByType[slotIndex] : null;
         }
 
         private List<BaseEquipSlot> GetEquipSlotComponentsByType(EquipSlotType slotType)
         {
-            List<BaseEquipSlot> list = null;
-            return (this._equipSlotsByType.TryGetValue(slotType, out list) ? list : null);
+            List<BaseEquipSlot> slots = null;
+            return this._equipSlotsByType.TryGetValue(slotType, out slots) ? slots : null;
         }
 
         public void DisplayRuleViolation(string text, float displayTime, params BaseEquipSlot[] violatingSlots)
@@ -1970,17 +1965,16 @@ namespace PRIDALIN.DQ2
             }
             for (int i = 0; i < this._ruleArrows.Count; i++)
             {
-                UISprite target = this._ruleArrows[i];
-                target.Hide();
+                this._ruleArrows[i].Hide();
             }
             // Arrows are placed only for as many violating slots as there are arrows, which is
             // five, and extra slots get no arrow.
             for (int i = 0; (i < violatingSlots.Length) && (i < this._ruleArrows.Count); i++)
             {
-                UISprite sprite2 = this._ruleArrows[i];
+                UISprite arrow = this._ruleArrows[i];
                 BaseEquipSlot slot = violatingSlots[i];
-                sprite2.transform.SetX(slot.transform.position.x);
-                sprite2.Show();
+                arrow.transform.SetX(slot.transform.position.x);
+                arrow.Show();
             }
         }
 
@@ -2032,7 +2026,7 @@ namespace PRIDALIN.DQ2
                 SkillTreeNodeDef nodeDef = skillTree.GetNodeDef(allSkillInstances[i].skillDefId);
                 // The skills are invalid when a skill is flagged invalid, has no node, or has
                 // levels while the class is below the node's required level.
-                if (!allSkillInstances[i].validAgainstDef || (nodeDef == null) || (((nodeDef.requiredLevel > 0) && (allSkillInstances[i].level > 0)) && (nodeDef.requiredLevel > this._currentClass.level)))
+                if (!allSkillInstances[i].validAgainstDef || nodeDef == null || (nodeDef.requiredLevel > 0 && allSkillInstances[i].level > 0 && nodeDef.requiredLevel > this._currentClass.level))
                 {
                     return false;
                 }
@@ -2040,7 +2034,7 @@ namespace PRIDALIN.DQ2
                 {
                     SkillInst skillInstance = this._currentClass.GetSkillInstance((Skill)childSkill.skillDefId);
                     // A child skill with levels needs the parent at or above its required level.
-                    if (((skillInstance != null) && (allSkillInstances[i].level < childSkill.parentSkillRequiredLevel)) && (skillInstance.level > 0))
+                    if (skillInstance != null && allSkillInstances[i].level < childSkill.parentSkillRequiredLevel && skillInstance.level > 0)
                     {
                         return false;
                     }
@@ -2086,8 +2080,8 @@ namespace PRIDALIN.DQ2
             // and the row within it by the remainder. Example: with resp.numGearRows = 7 the
             // unlock index is 6, so page 2, row 0. This assumes the page list still has three rows
             // per page, as it does on the gear tab.
-            int pageIndex = Mathf.FloorToInt((float)(unlockRowIndex / 3));
-            int rowIndex = unlockRowIndex % 3;
+            int pageIndex = Mathf.FloorToInt(unlockRowIndex / ROWS_PER_PAGE);
+            int rowIndex = unlockRowIndex % ROWS_PER_PAGE;
             CmpPage<CmpInventoryRow> page = _pagesToRefresh[pageIndex];
             CmpInventoryRow row = page.rows[rowIndex];
             row.WhiteFlash_T.gameObject.SetActive(true);
