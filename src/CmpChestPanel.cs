@@ -249,8 +249,7 @@ namespace PRIDALIN.DQ2
 		/// </summary>
 		public static CmpChestPanel Spawn (Transform parent)
 		{
-			object go = UIComponents.ObjFromPrefab<CmpChestPanel>(ref prefab, CMP_NAME, parent);
-			var cmp = go as CmpChestPanel;
+			var cmp = UIComponents.ObjFromPrefab<CmpChestPanel>(ref prefab, CMP_NAME, parent);
 
 			if (!cmp.instafound)
 			{
@@ -340,7 +339,7 @@ namespace PRIDALIN.DQ2
 				HideAllStateContainers();
 
 				//If there is a pending request just show a spinner
-				if (_chest.hasPendingRequest == true)
+				if (_chest.hasPendingRequest)
 				{
 					ShowWaitingState(true);
 					return;
@@ -415,8 +414,7 @@ namespace PRIDALIN.DQ2
 
 			// The speed-up cost is re-read on every update because it comes from the chest and may
 			// change as time runs down.
-			int speedUpGemCost = _chest.SpeedUpUnlockingGemCost;
-			SpeedUpUnlockingButtonLabel_UILabel.text = speedUpGemCost.ToString();
+			SpeedUpUnlockingButtonLabel_UILabel.text = _chest.SpeedUpUnlockingGemCost.ToString();
 		}
 			
 		void ShowUnlockedState()
@@ -445,8 +443,7 @@ namespace PRIDALIN.DQ2
 		void ShowOpenNowState()
 		{
 			OpenImmediatelyStateContainer_T.gameObject.SetActive(true);
-			int gemCost = _chest.OpenImmediatelyGemCost;
-			OpenImmediatelyButtonLabel_UILabel.text = gemCost.ToString();
+			OpenImmediatelyButtonLabel_UILabel.text = _chest.OpenImmediatelyGemCost.ToString();
 		}
 
 		void ShowLockedState()
@@ -454,8 +451,7 @@ namespace PRIDALIN.DQ2
 			LockedStateContainer_T.gameObject.SetActive(true);
 			// UnlockTimeSeconds is shown in condensed form on the unlock button, for example 3600
 			// seconds as a one-hour duration.
-			TimeSpan unlockTimeSpan = TimeSpan.FromSeconds(_chest.UnlockTimeSeconds);
-			UnlockButtonLabel_UILabel.text = unlockTimeSpan.ToCondensedHMSLeftString();
+			UnlockButtonLabel_UILabel.text = TimeSpan.FromSeconds(_chest.UnlockTimeSeconds).ToCondensedHMSLeftString();
 		}
 
 		void UnlockClicked()
@@ -569,9 +565,9 @@ namespace PRIDALIN.DQ2
 
 		void OpenImmediatelyClicked()
 		{
-			int speedUpGemCost = _chest.OpenImmediatelyGemCost;
+			int gemCost = _chest.OpenImmediatelyGemCost;
 
-			if (PlayerManager.Gems < _chest.OpenImmediatelyGemCost)
+			if (PlayerManager.Gems < gemCost)
 			{
 				UI.ShowNotEnoughGems();
 				return;

@@ -37,7 +37,7 @@ namespace PRIDALIN.DQ2
 
 		public static CmpClassSlot Spawn(Transform parent, string transformName)
 		{
-			CmpClassSlot cmp = UIComponents.ObjFromPrefab<CmpClassSlot>(ref prefab, cmpName, parent) as CmpClassSlot;
+			CmpClassSlot cmp = UIComponents.ObjFromPrefab<CmpClassSlot>(ref prefab, cmpName, parent);
 
 			if (cmp != null)
 			{
@@ -79,8 +79,8 @@ namespace PRIDALIN.DQ2
 		{
 			this.def = classDef;
 			this.inst = classInst;
-			this.hasClass = (inst != null);
-			this.hasDef = (classDef != null);
+			this.hasClass = inst != null;
+			this.hasDef = classDef != null;
 			this.slotClass = hasDef ? classDef.id : CharacterClass.None;
 			// A negative requiredKeyItemDefId means no key item is needed; otherwise the player
 			// must own that key item. With no def this is false.
@@ -114,17 +114,17 @@ namespace PRIDALIN.DQ2
 		}
 
 		// helper method
-		public static CmpClassSlot SetSelected(List<CmpClassSlot> list, int selectedIndex)
+		public static CmpClassSlot SetSelected(List<CmpClassSlot> slots, int selectedIndex)
 		{
 			CmpClassSlot selected = null;
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < slots.Count; i++)
 			{
-				CmpClassSlot cmpSlot = list[i];
-				bool selectedItem = cmpSlot.selectionIndex == selectedIndex;
-				cmpSlot.SetSelected(selectedItem);
+				CmpClassSlot cmpSlot = slots[i];
+				bool isSelected = cmpSlot.selectionIndex == selectedIndex;
+				cmpSlot.SetSelected(isSelected);
 				// Selecting a slot clears its new marker both on screen and in the instance, so it
 				// stays cleared when content is set again.
-				if (selectedItem)
+				if (isSelected)
 				{
 					selected = cmpSlot;
 					if (cmpSlot.inst != null)

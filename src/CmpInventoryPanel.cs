@@ -581,12 +581,9 @@ namespace PRIDALIN.DQ2 {
 				nameLabel_UILabel.text = abilityDef.LocalizedName;
 				descLabel_UILabel.text = abilityDef.LocalizedDescription;
 
-				
-				Player player = Game.player;
-
 				// The displayed cost is orange whenever the player's modifiers change it from the
 				// definition's abilityPoints, and white otherwise.
-				int modifiedApCost = BattleAbility.GetModifiedApCost(player, ability.def, false);
+				int modifiedApCost = BattleAbility.GetModifiedApCost(Game.player, ability.def, false);
 				bool modified = modifiedApCost != ability.def.abilityPoints;
 				apLabel_UILabel.text  = modifiedApCost.ToString();
 				apLabel_TinyLabel.Color = (modified? UILabelColorType.Orange : UILabelColorType.White);
@@ -711,7 +708,7 @@ namespace PRIDALIN.DQ2 {
 			desc = desc.Replace("{LEVEL}", levelText);
 			descLabel_UILabel.text = desc;
 
-			bool isEquipped = (_equippedToolInst.equippedModDefId == _toolModDef.id);
+			bool isEquipped = _equippedToolInst.equippedModDefId == _toolModDef.id;
 			// Both the equip and unequip slots get EquipToolMod, which decides the direction
 			// itself. inEquipMode is false, so the cancel branch (and its null callback) is never
 			// taken for mods.

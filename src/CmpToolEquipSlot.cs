@@ -131,7 +131,7 @@ namespace PRIDALIN.DQ2
 
         public static CmpToolEquipSlot Spawn(Transform parent)
         {
-            var cmp = UIComponents.ObjFromPrefab<CmpToolEquipSlot>(ref prefab, CMP_NAME, parent) as CmpToolEquipSlot;
+            var cmp = UIComponents.ObjFromPrefab<CmpToolEquipSlot>(ref prefab, CMP_NAME, parent);
 
             if (!cmp.instafound)
             {
@@ -218,8 +218,7 @@ namespace PRIDALIN.DQ2
             _lastModSlotClickTime = 0;
             for (int i = 0; i < modSlots.Count; i++)
             {
-                var slot = modSlots[i];
-                slot.SetSelected(false);
+                modSlots[i].SetSelected(false);
             }
         }
 
@@ -281,8 +280,7 @@ namespace PRIDALIN.DQ2
             // Select just this one, deselect all others    
             for (int i = 0; i < modSlots.Count; i++)
             {
-                var slot = modSlots[i];
-                slot.SetSelected(i == index);
+                modSlots[i].SetSelected(i == index);
             }
 
             // Selecting a mod clears other inventory selections on the character screen so only
@@ -321,8 +319,7 @@ namespace PRIDALIN.DQ2
             
             for (int i = 0; i < modSlots.Count; i++)
             {
-                var slot = modSlots[i];
-                slot.Refresh();
+                modSlots[i].Refresh();
             }
 
             this.ModGrid_T.gameObject.SetActive(true);
