@@ -56,7 +56,7 @@ namespace PRIDALIN.DQ2
 
         public static CmpDashTownNode Spawn(Transform parent)
         {
-            var cmp = UIComponents.ObjFromPrefab<CmpDashTownNode>(ref prefab, CMP_NAME, parent) as CmpDashTownNode;
+            var cmp = UIComponents.ObjFromPrefab<CmpDashTownNode>(ref prefab, CMP_NAME, parent);
 
             if (!cmp.instafound)
             {
@@ -167,7 +167,7 @@ namespace PRIDALIN.DQ2
             var npcState = PlayerManager.npcStateData.GetNPCState(nodeDef.resident);
             // Without a key item requirement, the node is locked when its resident is not in town;
             // nodes with no resident are never locked this way.
-            locked = (npcState != NPCStateType.InTown && !nodeDef.noResidents && nodeDef.resident != Character.None);
+            locked = npcState != NPCStateType.InTown && !nodeDef.noResidents && nodeDef.resident != Character.None;
 
             // A key item requirement replaces the resident result entirely: holding the item
             // unlocks the node even if the resident is away.

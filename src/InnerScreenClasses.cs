@@ -271,14 +271,14 @@ namespace PRIDALIN.DQ2
       // The running slot index doubles as the CharacterClass value. For example, slot 2 on page 0
       // is (CharacterClass)2, and slot 0 on page 1 would be class 5.
       int totalClassIndex = 0;
-      for (int a = 0; a < pageCount; a += 1)
+      for (int pageIndex = 0; pageIndex < pageCount; pageIndex += 1)
       {
-        CmpGrid page = CmpGrid.Spawn(ClassPageGrid_T, "ClassesPage_" + a, slotsPerPageCount, 32, 32);
+        CmpGrid page = CmpGrid.Spawn(ClassPageGrid_T, "ClassesPage_" + pageIndex, slotsPerPageCount, 32, 32);
         pages.Add(page);
 
-        for (int b = 0; b < slotsPerPageCount; b += 1)
+        for (int slotIndex = 0; slotIndex < slotsPerPageCount; slotIndex += 1)
         {
-          CmpClassSlot classSlot = CmpClassSlot.Spawn(page.transform, "ClassSlot_" + b);
+          CmpClassSlot classSlot = CmpClassSlot.Spawn(page.transform, "ClassSlot_" + slotIndex);
           // A per-iteration copy, so each click lambda keeps its own index instead of the loop
           // variable's final value.
           int classClickIndex = totalClassIndex;
@@ -380,7 +380,7 @@ namespace PRIDALIN.DQ2
           // Detects a page boundary with 5 slots per page. Going right from 4 to 5 gives 5 % 5 =
           // 0, so the next page is shown. Going left from 5 to 4 gives (4 + 1) % 5 = 0, so the
           // previous page is shown.
-          int localIndex = ((dir == 1 ? nextSelectionIndex : nextSelectionIndex + 1) % slotsPerPageCount);
+          int localIndex = (dir == 1 ? nextSelectionIndex : nextSelectionIndex + 1) % slotsPerPageCount;
           if (localIndex == 0)
             CenterToPage(Mathf.Clamp(selectedPageIndex + dir, 0, pages.Count - 1));
         }
@@ -513,8 +513,8 @@ namespace PRIDALIN.DQ2
       AnimatedCharFrame_UITinyAnimator.PlayLoopAnim(anim);
       AnimatedCharFrameFlash_UITinyAnimator.PlayLoopAnim(anim);
 
-      HeroIcon_UITexture.color = (slot.disabled ? Colors.BIGTIME_DISABLED_COLOR : Color.white);
-      AnimatedCharFrame_UISprite.color = (slot.disabled ? Colors.BIGTIME_DISABLED_COLOR : Color.white);
+      HeroIcon_UITexture.color = slot.disabled ? Colors.BIGTIME_DISABLED_COLOR : Color.white;
+      AnimatedCharFrame_UISprite.color = slot.disabled ? Colors.BIGTIME_DISABLED_COLOR : Color.white;
       if (!slot.disabled && canFlashDisplayPlayer)
       {
         Game.displayPlayer.PlayHighlight(onSelectHighlight);
@@ -569,10 +569,10 @@ namespace PRIDALIN.DQ2
         {
           // An id of -1 means no key item is required. The icon and requirement text are then left
           // empty, but the requirement panel is still shown.
-          KeyItemDef requiredKeyItemDef = (slot.def.requiredKeyItemDefId != -1 ? DefManager.GetKeyItemDef(slot.def.requiredKeyItemDefId) : null);
+          KeyItemDef requiredKeyItemDef = slot.def.requiredKeyItemDefId != -1 ? DefManager.GetKeyItemDef(slot.def.requiredKeyItemDefId) : null;
           ClassInfoSuperIcon_UISprite.atlas = Game.def.miscAtlas;
-          ClassInfoSuperIcon_UISprite.spriteName = (requiredKeyItemDef != null ? requiredKeyItemDef.Icon : string.Empty);
-          ClassInfo_Requires_UILabel.text = (requiredKeyItemDef != null ? LocalizationManager.GetText("ui_common_keyItem_required").Replace("{KEYITEM}", requiredKeyItemDef.Name) : string.Empty);
+          ClassInfoSuperIcon_UISprite.spriteName = requiredKeyItemDef != null ? requiredKeyItemDef.Icon : string.Empty;
+          ClassInfo_Requires_UILabel.text = requiredKeyItemDef != null ? LocalizationManager.GetText("ui_common_keyItem_required").Replace("{KEYITEM}", requiredKeyItemDef.Name) : string.Empty;
           ClassInfo_Requires_T.gameObject.SetActive(true);
         }
         else if (!slot.disabled && slot.hasClass)
@@ -608,10 +608,10 @@ namespace PRIDALIN.DQ2
     {
       if (pages.Count > 1)
       {
-        for (int a = 0; a < pages.Count; a += 1)
+        for (int pageIndex = 0; pageIndex < pages.Count; pageIndex += 1)
         {
-          CmpGrid page = pages[a];
-          CmpMiniSelection miniSelection = pageMiniSelections[a];
+          CmpGrid page = pages[pageIndex];
+          CmpMiniSelection miniSelection = pageMiniSelections[pageIndex];
 
           bool isCenteredPage = page.gameObject == centeredPage;
           miniSelection.SetSelected(isCenteredPage);

@@ -220,13 +220,13 @@ namespace PRIDALIN.DQ2
         void ResetSkillPoints()
         {
             var defaultSkillCount = _skillTreeDef.DefaultSkillPointCount(_currentClassInst);
-            var actualCost = Mathf.Max(0, _currentClassInst.GetAllSkillPoints() - defaultSkillCount);
+            var refundablePoints = Mathf.Max(0, _currentClassInst.GetAllSkillPoints() - defaultSkillCount);
             UI.ShowConfirmation(new GoldPurchaseRequest
             {
                 title = LocalizationManager.GetText("ui_reset_skills_confirm_title"),
-                body = LocalizationManager.GetText("ui_reset_skills_confirm_body").Replace("{VALUE1}", actualCost.ToString()),
+                body = LocalizationManager.GetText("ui_reset_skills_confirm_body").Replace("{VALUE1}", refundablePoints.ToString()),
                 purchaseCallBack = PlayerResetSkills,
-                purchaseCost = actualCost * DefManager.GoldResetCostPerSkillPoint,
+                purchaseCost = refundablePoints * DefManager.GoldResetCostPerSkillPoint,
                 noText = LocalizationManager.GetText("ui_common_cancel"),
             });
         }
@@ -512,11 +512,11 @@ namespace PRIDALIN.DQ2
             }
 
             var defaultSkillCount = _skillTreeDef.DefaultSkillPointCount(_currentClassInst);
-            var actualCost = Mathf.Max(0, _currentClassInst.GetAllSkillPoints() - defaultSkillCount);
+            var refundablePoints = Mathf.Max(0, _currentClassInst.GetAllSkillPoints() - defaultSkillCount);
 
             // The button is disabled when nothing was spent and enabled otherwise; an upgrade
             // that succeeds enables it too.
-            if (actualCost == 0)
+            if (refundablePoints == 0)
             {
                 ResetSkillPoints_TinyButton.EnableButton(false);
             }

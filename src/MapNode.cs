@@ -75,8 +75,7 @@ namespace PRIDALIN.DQ2
         {
             // The first call loads the section from mapSectionPath into cachedMapSection, and
             // later calls reuse that cached instance.
-            var mapSection = GameDef.LazyLoad<MapSection>(ref cachedMapSection, mapSectionPath);
-            return mapSection;
+            return GameDef.LazyLoad<MapSection>(ref cachedMapSection, mapSectionPath);
         }
 
         public void SetDirty()
